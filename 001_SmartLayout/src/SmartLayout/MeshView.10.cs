@@ -206,9 +206,10 @@ namespace SmartLayout
         /// draw wall or door model
         /// </summary>
         /// <param name="floor">floor number</param>
-        /// <param name="label">1: wall border, 2: wall, 3: door</param>
+        /// <param name="label">1: wall border, 2: wall, 3: door, 4: picked cast</param>
+        /// <param name="cast">index of the picked cast in walls[floor][ind].casts (label 4)</param>
         //draw 3D model
-        private void DrawWall(int floor, int label, int ind, int color)
+        private void DrawWall(int label, int floor, int ind, int cast, int color)
         {
             // Single fixed colour used for every wall when color is non-zero, in place of each
             // plane's own colour.
@@ -348,6 +349,20 @@ namespace SmartLayout
                     }
                     Gl.glEnd();
                 }
+                Gl.glDepthRange(0.0, 1.0);
+            }
+            else if (label == 4)
+            {
+                //draw picked cast, in front of the grey casts
+                pla = walls[floor][ind].casts[cast];
+                Gl.glDepthRange(0.0, 0.9997000098228455);
+                Gl.glColor4ub(255, 140, 0, 255);
+                Gl.glBegin(Gl.GL_POLYGON);
+                for (int j = 0; j < pla.vertices.Count; j++)
+                {
+                    Gl.glVertex3d(pla.vertices[j].Coord.x, pla.vertices[j].Coord.y, pla.vertices[j].Coord.z);
+                }
+                Gl.glEnd();
                 Gl.glDepthRange(0.0, 1.0);
             }
 
@@ -492,6 +507,158 @@ namespace SmartLayout
             XYPlane = new MyGeometry.Plane(listVertex, listNV);
         }
 
+        /// <summary>
+        /// dir 0 and 1 check only non-horizontal edges and pick rooms whose center lies to the
+        /// right (0) or left (1). dir 2 and 3 check only non-vertical edges and pick rooms above
+        /// (2) or below (3). Contact with an edge means either one vertex of the other room passes
+        /// Point_In_Line, or a vertex and its successor both pass Point_On_Line.
+        /// </summary>
+        public bool ConnectedRoom(int floor, int ind1, int ind2, int dir)
+        {
+            bool TorF = false;
+            bool flag = false;
+            int i, j;
+            for (i = 0; i < recRooms[floor][ind1].vertex.Count; i++)
+            {
+                if (dir == 0 || dir == 1)
+                {
+                    if (Math.Abs(recRooms[floor][ind1].vertex[i].y - recRooms[floor][ind1].vertex[(i + 1) % recRooms[floor][ind1].vertex.Count].y) < thresh) continue;
+                }
+                else
+                {
+                    if (Math.Abs(recRooms[floor][ind1].vertex[i].x - recRooms[floor][ind1].vertex[(i + 1) % recRooms[floor][ind1].vertex.Count].x) < thresh) continue;
+                }
+
+                for (j = 0; j < recRooms[floor][ind2].vertex.Count; j++)
+                {
+                    if (Point_In_Line(recRooms[floor][ind1].vertex[i],
+                        recRooms[floor][ind1].vertex[(i + 1) % recRooms[floor][ind1].vertex.Count],
+                        recRooms[floor][ind2].vertex[j]))
+                    {
+                        flag = true;
+                        break;
+                    }
+                    else if (Point_On_Line(recRooms[floor][ind1].vertex[i],
+                            recRooms[floor][ind1].vertex[(i + 1) % recRooms[floor][ind1].vertex.Count],
+                        recRooms[floor][ind2].vertex[j]))
+                    {
+                        if (Point_On_Line(recRooms[floor][ind1].vertex[i],
+                            recRooms[floor][ind1].vertex[(i + 1) % recRooms[floor][ind1].vertex.Count],
+                        recRooms[floor][ind2].vertex[(j + 1) % recRooms[floor][ind2].vertex.Count]))
+                        {
+                            flag = true;
+                            break;
+                        }
+
+                    }
+                }
+                if (flag == true)
+                {
+                    switch (dir)
+                    {
+                        case 0:
+                            // The side is decided by the centers, not by where the shared edge
+                            // lies.
+                            if (recRooms[floor][ind2].center.x > recRooms[floor][ind1].center.x)
+                                TorF = true;
+                            break;
+                        case 1:
+                            if (recRooms[floor][ind2].center.x < recRooms[floor][ind1].center.x)
+                                TorF = true;
+                            break;
+                        case 2:
+                            if (recRooms[floor][ind2].center.y > recRooms[floor][ind1].center.y)
+                                TorF = true;
+                            break;
+                        case 3:
+                            if (recRooms[floor][ind2].center.y < recRooms[floor][ind1].center.y)
+                                TorF = true;
+                            break;
+                        default:
+                            break;
+
+                    }
+                }
+            }
+            // Same test with the rooms swapped, so contact along an edge of ind2 is also found.
+            for (i = 0; i < recRooms[floor][ind2].vertex.Count; i++)
+            {
+                if (dir == 0 || dir == 1)
+                {
+                    if (Math.Abs(recRooms[floor][ind2].vertex[i].y - recRooms[floor][ind2].vertex[(i + 1) % recRooms[floor][ind2].vertex.Count].y) < thresh) continue;
+                }
+                else
+                {
+                    if (Math.Abs(recRooms[floor][ind2].vertex[i].x - recRooms[floor][ind2].vertex[(i + 1) % recRooms[floor][ind2].vertex.Count].x) < thresh) continue;
+                }
+
+                for (j = 0; j < recRooms[floor][ind1].vertex.Count; j++)
+                {
+                    if (Point_In_Line(recRooms[floor][ind2].vertex[i],
+                        recRooms[floor][ind2].vertex[(i + 1) % recRooms[floor][ind2].vertex.Count],
+                        recRooms[floor][ind1].vertex[j]))
+                    {
+                        flag = true;
+                        break;
+                    }
+                    else if (Point_On_Line(recRooms[floor][ind2].vertex[i],
+                            recRooms[floor][ind2].vertex[(i + 1) % recRooms[floor][ind2].vertex.Count],
+                        recRooms[floor][ind1].vertex[j]))
+                    {
+                        if (Point_On_Line(recRooms[floor][ind2].vertex[i],
+                            recRooms[floor][ind2].vertex[(i + 1) % recRooms[floor][ind2].vertex.Count],
+                        recRooms[floor][ind1].vertex[(j + 1) % recRooms[floor][ind1].vertex.Count]))
+                        {
+                            flag = true;
+                            break;
+                        }
+                    }
+                }
+                if (flag == true)
+                {
+                    switch (dir)
+                    {
+                        case 0:
+                            if (recRooms[floor][ind2].center.x > recRooms[floor][ind1].center.x)
+                                TorF = true;
+                            break;
+                        case 1:
+                            if (recRooms[floor][ind2].center.x < recRooms[floor][ind1].center.x)
+                                TorF = true;
+                            break;
+                        case 2:
+                            if (recRooms[floor][ind2].center.y > recRooms[floor][ind1].center.y)
+                                TorF = true;
+                            break;
+                        case 3:
+                            if (recRooms[floor][ind2].center.y < recRooms[floor][ind1].center.y)
+                                TorF = true;
+                            break;
+                        default:
+                            break;
+
+                    }
+                }
+            }
+            return TorF;
+        }
+
+        /// <summary>
+        /// Cuboid.label of a wall block (a door block has 2).
+        /// </summary>
+        public enum CubType
+        {
+            CubWall = 1
+        }
+
+        /// <summary>
+        /// The label LoadImage takes for the door texture.
+        /// </summary>
+        public enum ImageIndex
+        {
+            DoorImage = 2
+        }
+
         public enum EnumOperationMode
         {
             Viewing = 0,
@@ -499,7 +666,8 @@ namespace SmartLayout
             Picking = 2,
             Sketching = 3,
             MoveWall = 4,
-            ChooseWall = 5
+            ChooseWall = 5,
+            Switch = 6
         } ;
 
         public enum DisplayMode

@@ -331,6 +331,198 @@ namespace SmartLayout
         }
 
         /// <summary>
+        /// Layout 5, the apartment of three floors sharing one stair. RoomLayout already places
+        /// the stair on floor 0 and keeps it in the same place on every upper floor, which is
+        /// what the apartment needs; moving its walls later takes the stair out and puts it back
+        /// (MoveCuboid, StairRoom).
+        /// </summary>
+        public void ApartmentLayout()
+        {
+            RoomLayout();
+        }
+
+		public void CheckLayout(int floor)
+		{
+			int i,j,k,l;
+			int cind,opind;
+			int numError=0;
+			double lenx,leny,lwratio,lwratio1,tmp;
+			double wThesh=0.1;
+			Vector2d _BaseX=new Vector2d(1,0);
+			Vector2d _BaseY=new Vector2d(0,1);
+			Vector2d c;
+			List<int> sr=new List<int>();
+			List<Vector2d> nr=new List<Vector2d>();
+			
+			for(i=0;i<recRooms[floor].Count;i++)
+			{
+				lenx=(recRooms[floor][i].vertex[0]-recRooms[floor][i].vertex[1]).Length();
+				leny=(recRooms[floor][i].vertex[0]-recRooms[floor][i].vertex[3]).Length();
+				
+				// The expected ratio asratio is folded to at most 1, the same as the measured
+				// ratio.
+				if(recRooms[floor][i].asratio>1)
+					lwratio1=1/recRooms[floor][i].asratio;
+				else
+					lwratio1=recRooms[floor][i].asratio;
+				
+				lwratio=lenx/leny;
+				if(lwratio>1)
+					lwratio=leny/lenx;
+				
+				// A room is flagged if its short side is under a tenth of its long side (for
+				// example 1 by 12 gives 0.083). On upper floors it is also flagged if its measured
+				// ratio differs more than 5 times from asratio.
+				if(lwratio<wThesh || (floor>0&&Math.Max(lwratio/lwratio1,lwratio1/lwratio)>5))
+					sr.Add(i);
+			}
+			
+			for(i=0;i<sr.Count;i++)                       //处理短窄房间
+			{
+				cind=sr[i];
+				
+				lenx=(recRooms[floor][cind].vertex[0]-recRooms[floor][cind].vertex[1]).Length();
+				leny=(recRooms[floor][cind].vertex[0]-recRooms[floor][cind].vertex[3]).Length();
+				// numError is reused here as an orientation flag: 1 when the side v0-v1 is the
+				// longer one, 2 otherwise.
+				if(lenx>leny)
+					numError=1;
+				else
+					numError=2;
+				
+				opind=-1;            //可以与此房间合成的房间标记
+				for(j=0;j<recRooms[floor].Count;j++)
+				{
+					if(cind!=j)
+					{
+						k=-1;             //房间的边标记
+						l=-1;
+						
+						// Looks for a neighbour sharing two corners within thresh, i.e. a fully
+						// shared edge. That edge must match the flagged room's long side.
+						for(int m=0;m<4;m++)
+						{
+							for(int n=0;n<4;n++)
+							{
+								//如果两个房间有边完全相邻
+								if((recRooms[floor][cind].vertex[m]-recRooms[floor][j].vertex[n]).Length()<thresh)
+								{
+									if(k!=-1)
+									{
+										l=m;
+										break;
+									}
+									else
+									{
+										k=m;
+									}
+								}
+							}
+							if(k!=-1&&l!=-1)
+							{
+								if(!(numError==1&&(Math.Abs(lenx-(recRooms[floor][cind].vertex[k]-recRooms[floor][cind].vertex[l]).Length())<thresh)))
+								{
+									if(numError!=2)
+										continue;
+									
+									if(!(Math.Abs(leny-(recRooms[floor][cind].vertex[k]-recRooms[floor][cind].vertex[l]).Length())<thresh))
+										continue;
+								}
+								
+								opind=j;
+								break;
+							}
+						}
+						if(opind!=-1)
+							break;
+					}
+				}
+				
+				if(opind!=-1)
+				{
+					nr=new List<Vector2d>();
+					// nr is the rectangle that spans both rooms, with corners ordered like the
+					// room vertices (0 bottom-left, 1 top-left, 2 top-right, 3 bottom-right).
+					nr.Add(new Vector2d(Math.Max(recRooms[floor][cind].vertex[0].x,recRooms[floor][opind].vertex[0].x),Math.Min(recRooms[floor][cind].vertex[0].y,recRooms[floor][opind].vertex[0].y)));
+					nr.Add(new Vector2d(nr[0].x,Math.Max(recRooms[floor][cind].vertex[1].y,recRooms[floor][opind].vertex[1].y)));
+					nr.Add(new Vector2d(Math.Min(recRooms[floor][cind].vertex[2].x,recRooms[floor][opind].vertex[2].x),nr[1].y));
+					nr.Add(new Vector2d(nr[2].x,nr[0].y));
+					
+					// tmp is the flagged room's share of the combined area. For areas 1 and 3, tmp
+					// is 0.25, so the flagged room gets a quarter of the merged span.
+					tmp=recRooms[floor][cind].area/(recRooms[floor][cind].area+recRooms[floor][opind].area);
+
+					if(numError==1)
+					{
+						// The merged rectangle is split across the long direction at the area
+						// ratio. The neighbour takes the lower strip and the flagged room the
+						// upper strip.
+						lenx=(nr[0]-nr[1]).Length()*tmp;
+						
+						recRooms[floor][opind].vertex=new List<Vector2d>();
+						recRooms[floor][opind].vertex.Add(new Vector2d(nr[0]));
+						recRooms[floor][opind].vertex.Add(new Vector2d(nr[0]+_BaseY*lenx));
+						recRooms[floor][opind].vertex.Add(new Vector2d(nr[3]+_BaseY*lenx));
+						recRooms[floor][opind].vertex.Add(new Vector2d(nr[3]));
+						
+						c=new Vector2d();
+						// Centers are recomputed as the mean of the four corners.
+						for(k=0;k<4;k++)
+						{
+							c=c+recRooms[floor][opind].vertex[k];
+						}
+						recRooms[floor][opind].center=c/4;
+						
+						recRooms[floor][cind].vertex=new List<Vector2d>();
+						recRooms[floor][cind].vertex.Add(new Vector2d(nr[0]+_BaseY*lenx));
+						recRooms[floor][cind].vertex.Add(new Vector2d(nr[1]));
+						recRooms[floor][cind].vertex.Add(new Vector2d(nr[2]));
+						recRooms[floor][cind].vertex.Add(new Vector2d(nr[3]+_BaseY*lenx));
+						
+						c=new Vector2d();
+						for(k=0;k<4;k++)
+						{
+							c=c+recRooms[floor][cind].vertex[k];
+						}
+						recRooms[floor][cind].center=c/4;
+					}
+					else
+					{
+						// Here the split runs along X. The flagged room keeps the left strip of
+						// width leny, and the neighbour takes the rest.
+						leny=((nr[0]-nr[3]).Length()*(tmp));
+
+						recRooms[floor][cind].vertex=new List<Vector2d>();
+						recRooms[floor][cind].vertex.Add(new Vector2d(nr[0]));
+						recRooms[floor][cind].vertex.Add(new Vector2d(nr[1]));
+						recRooms[floor][cind].vertex.Add(new Vector2d(nr[1]-_BaseX*leny));
+						recRooms[floor][cind].vertex.Add(new Vector2d(nr[0]-_BaseX*leny));
+						
+						c=new Vector2d();
+						for(k=0;k<4;k++)
+						{
+							c=c+recRooms[floor][cind].vertex[k];
+						}
+						recRooms[floor][cind].center=c/4;
+						
+						recRooms[floor][opind].vertex=new List<Vector2d>();
+						recRooms[floor][opind].vertex.Add(new Vector2d(nr[0]-_BaseX*leny));
+						recRooms[floor][opind].vertex.Add(new Vector2d(nr[1]-_BaseX*leny));
+						recRooms[floor][opind].vertex.Add(new Vector2d(nr[2]));
+						recRooms[floor][opind].vertex.Add(new Vector2d(nr[3]));
+						
+						c=new Vector2d();
+						for(k=0;k<4;k++)
+						{
+							c=c+recRooms[floor][opind].vertex[k];
+						}
+						recRooms[floor][opind].center=c/4;
+					}
+				}
+			}
+		}
+
+        /// <summary>
         /// Splits a floor's outline recursively. offline is a queue of rectangles, four points
         /// each. group holds the room set for each queued rectangle, in the same order. Each step
         /// cuts the head rectangle in two by the area ratio of two connected room groups, then

@@ -793,7 +793,7 @@ namespace SmartLayout
         /// </summary>
         public void FindRoomWalls(int floor) {
             for (int i = 0; i < walls[floor].Count; i++)
-                Distinct<int>(walls[floor][i].roomIndices);
+                Distinct(walls[floor][i].roomIndices);
             int ind;
             for (int i = 0; i < walls[floor].Count; i++) {
                 for (int j = 0; j < walls[floor][i].roomIndices.Count; j++) {
@@ -802,7 +802,7 @@ namespace SmartLayout
                 }
             }
             for (int i = 0; i < recRooms[floor].Count; i++)
-                Distinct<int>(recRooms[floor][i].wallIndices);
+                Distinct(recRooms[floor][i].wallIndices);
         }
         /// <summary>
         /// True when both ends lie on one boundary edge. The edge from the last corner back to the

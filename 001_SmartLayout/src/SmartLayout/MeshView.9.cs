@@ -15,25 +15,8 @@ using Tao.OpenGl;
 
 namespace SmartLayout
 {
-    public class MeshView : SimpleOpenGlControl
+    public partial class MeshView : SimpleOpenGlControl
     {
-        public uint fontBase;
-
-        public double wallThickness;
-
-        List<List<Wall>> walls;
-        List<List<Door>> doors;
-        public int numFloor;
-        
-        public int colorindex;
-        
-        List<List<Room>> recRooms;
-        
-        int activeFloor;
-        int drawFloor;
-        
-        public double thresh;
-        
         /// <summary>
         /// Writes every floor into a single PostScript stream with one showpage at the end, so all
         /// floors land on the same page. Open walls are drawn first and closed walls after, so
@@ -264,6 +247,24 @@ namespace SmartLayout
         		{
         			Vector3d dv = pnts[j] - pnts[i];
         			if(dv.Length() < thresh)
+        			{
+        				pnts.RemoveAt(j);
+        				j--;
+        			}
+        		}
+        	}
+        }
+        
+        /// <summary>
+        /// The same for vertices, compared by their coordinates.
+        /// </summary>
+        public void Distinct(List<Vertex> pnts)
+        {
+        	for(int i = 0; i < pnts.Count - 1; i++)
+        	{
+        		for(int j = i + 1; j < pnts.Count; j++)
+        		{
+        			if((pnts[j].Coord - pnts[i].Coord).Length() < thresh)
         			{
         				pnts.RemoveAt(j);
         				j--;

@@ -81,9 +81,9 @@ namespace SmartLayout
         {
             formMain.SetText(value1, value2);
         }
-        public static void SetSlabText(int t1,int t2, int t3)
+        public static void SetSlabText(int[] types, int tag)
         {
-            formMain.SetSlabText(t1,t2,t3);
+            formMain.SetSlabText(types, tag);
         }
         public static void DisplayData(double[] data1,double[] data2, int index)
         {

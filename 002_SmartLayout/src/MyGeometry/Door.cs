@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MyMaths;
 using Tao.OpenGl;
 
 namespace MyGeometry

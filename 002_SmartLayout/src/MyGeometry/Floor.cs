@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Tao.OpenGl;
-using MyMaths;
 
 namespace MyGeometry
 {

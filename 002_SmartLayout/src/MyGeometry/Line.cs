@@ -1,4 +1,3 @@
-using MyMaths;
 using Tao.OpenGl;
 
 namespace MyGeometry

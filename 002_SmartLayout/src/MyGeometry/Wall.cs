@@ -3,6 +3,13 @@ using System.Collections.Generic;
 
 namespace MyGeometry
 {
+    //! Kinds of node a Wall's tag names: a plain wall, or the wall piece that holds a door
+    public enum NodeType
+    {
+        Wall = 0,
+        Door = 1
+    }
+
     //! This is a Wall node object
     /*! We represent each wall as Wall node and represent each wall by two endpoints, thickness, height and elevation.
      * We use the WALLTYPE enumeration for different kinds of walls. Each wall is denoted by its index in the walls vector.*/

@@ -8,7 +8,7 @@ using System.Diagnostics;
 
 
 using MyGeometry;
-using MeshView;
+using static SmartLayout.MeshView;
 
 
 namespace SmartLayout
@@ -34,7 +34,7 @@ namespace SmartLayout
 		private System.Windows.Forms.ToolStrip toolStrip2;
 		private System.Windows.Forms.ToolStripButton consroom;
 		private System.Windows.Forms.ToolStripButton switchrooms;
-		private MeshView.MeshView meshView;
+		private MeshView meshView;
 		private System.Windows.Forms.Button ThreeD;
 		private System.Windows.Forms.Button TwoD;
 		private System.Windows.Forms.ToolStripButton input_graph;
@@ -77,7 +77,7 @@ namespace SmartLayout
             this.splitContainer2 = new System.Windows.Forms.SplitContainer();
             this.ThreeD = new System.Windows.Forms.Button();
             this.TwoD = new System.Windows.Forms.Button();
-            this.meshView = new MeshView.MeshView();
+            this.meshView = new MeshView();
             this.buttonCopyOutputText = new System.Windows.Forms.Button();
             this.buttonClearOutputText = new System.Windows.Forms.Button();
             this.textBoxOutputText = new System.Windows.Forms.TextBox();
@@ -191,8 +191,8 @@ namespace SmartLayout
             this.meshView.AutoSwapBuffers = true;
             this.meshView.BackColor = System.Drawing.SystemColors.Control;
             this.meshView.ColorBits = ((byte)(32));
-            this.meshView.CurrentDisplay = MeshView.MeshView.DisplayMode.TwoD;
-            this.meshView.CurrentMode = MeshView.MeshView.EnumOperationMode.Viewing;
+            this.meshView.CurrentDisplay = MeshView.DisplayMode.TwoD;
+            this.meshView.CurrentMode = MeshView.EnumOperationMode.Viewing;
             this.meshView.DepthBits = ((byte)(16));
             this.meshView.Location = new System.Drawing.Point(0, 0);
             this.meshView.MeshRecord = null;
@@ -383,7 +383,7 @@ namespace SmartLayout
 
 		}
         #endregion
-		public MeshView.MeshView GetMeshView()
+		public MeshView GetMeshView()
 		{
 			return meshView;
 		}
@@ -510,10 +510,10 @@ namespace SmartLayout
 				}
 					break;
 				case Keys.F2:
-					meshView.CurrentMode = MeshView.MeshView.EnumOperationMode.Viewing;
+					meshView.CurrentMode = MeshView.EnumOperationMode.Viewing;
 					break;
 				case Keys.F3:
-					meshView.CurrentMode = MeshView.MeshView.EnumOperationMode.Picking;
+					meshView.CurrentMode = MeshView.EnumOperationMode.Picking;
 					break;
 				case Keys.F4:					
 					{
@@ -548,7 +548,7 @@ namespace SmartLayout
 			{
 				case Keys.S:
 					{
-						MeshView.MeshView meshView = this.meshView;
+						MeshView meshView = this.meshView;
 						if (meshView == null) return;
 					}
 					break;
@@ -570,7 +570,7 @@ namespace SmartLayout
 
 		private void toolStripButtonPickTool_Click(object sender, System.EventArgs e)
 		{
-			meshView.CurrentMode = MeshView.MeshView.EnumOperationMode.Sketching;
+			meshView.CurrentMode = MeshView.EnumOperationMode.Sketching;
 		}
 
 		private void toolStripButtonShowHideVertices_Click(object sender, System.EventArgs e)
@@ -667,23 +667,23 @@ namespace SmartLayout
 
 		private void toolStripButtonIsolineSegmentation_Click(object sender, System.EventArgs e)
 		{
-			MeshView.MeshView meshView = this.meshView;
+			MeshView meshView = this.meshView;
 			if (meshView == null) return;
 			// Toggles between Selection and Viewing. Any other mode switches to Selection.
 			meshView.CurrentMode = 
-				meshView.CurrentMode == MeshView.MeshView.EnumOperationMode.Selection ?
-				MeshView.MeshView.EnumOperationMode.Viewing : MeshView.MeshView.EnumOperationMode.Selection;
+				meshView.CurrentMode == MeshView.EnumOperationMode.Selection ?
+				MeshView.EnumOperationMode.Viewing : MeshView.EnumOperationMode.Selection;
 
 		}
 
 		private void toolStripButtonRandomWalkSegmentation_Click(object sender, System.EventArgs e)
 		{
-			MeshView.MeshView meshView = this.meshView;
+			MeshView meshView = this.meshView;
 			if (meshView == null) return;
 			// Toggles between Picking and Viewing. Any other mode switches to Picking.
 			meshView.CurrentMode = 
-				meshView.CurrentMode == MeshView.MeshView.EnumOperationMode.Picking ?
-				MeshView.MeshView.EnumOperationMode.Viewing : MeshView.MeshView.EnumOperationMode.Picking;
+				meshView.CurrentMode == MeshView.EnumOperationMode.Picking ?
+				MeshView.EnumOperationMode.Viewing : MeshView.EnumOperationMode.Picking;
 		}
 
 		/// <summary>
@@ -865,10 +865,10 @@ namespace SmartLayout
 			meshView.toswitch = new int[2,2]{{-1,-1},{-1,-1}};
 			// Wall moving is available only in the 2D display. In 3D the tool falls back to
 			// Selection mode.
-			if(meshView.CurrentDisplay == MeshView.MeshView.DisplayMode.TwoD)
-				meshView.CurrentMode = MeshView.MeshView.EnumOperationMode.MoveWall;
+			if(meshView.CurrentDisplay == MeshView.DisplayMode.TwoD)
+				meshView.CurrentMode = MeshView.EnumOperationMode.MoveWall;
 			else
-				meshView.CurrentMode = MeshView.MeshView.EnumOperationMode.Selection;
+				meshView.CurrentMode = MeshView.EnumOperationMode.Selection;
 
 			moveWall.Checked = true;
 		}
@@ -904,7 +904,7 @@ namespace SmartLayout
 
 		private void TwoD_Click(object sender, System.EventArgs e)
 		{
-			meshView.CurrentDisplay = MeshView.MeshView.DisplayMode.TwoD;
+			meshView.CurrentDisplay = MeshView.DisplayMode.TwoD;
 			// Returning to 2D also resets the view transformation to identity, dropping any
 			// rotation or zoom applied in 3D.
 			meshView.currTransformation = Matrix4d.IdentityMatrix();
@@ -913,7 +913,7 @@ namespace SmartLayout
 
 		private void ThreeD_Click(object sender, System.EventArgs e)
 		{
-			meshView.CurrentDisplay = MeshView.MeshView.DisplayMode.ThreeD;			
+			meshView.CurrentDisplay = MeshView.DisplayMode.ThreeD;			
 		}
 
 		private void texture_Click(object sender, System.EventArgs e)
@@ -932,13 +932,14 @@ namespace SmartLayout
 
 		public void SetSlabText(int[] value, int tag)
 		{
+			OutputText("Precast pieces per block type: " + string.Join(", ", value), true);
 		}
 
 
 
 		private void view_Click(object sender, System.EventArgs e)
 		{
-			meshView.CurrentMode = MeshView.MeshView.EnumOperationMode.Viewing;
+			meshView.CurrentMode = MeshView.EnumOperationMode.Viewing;
 			view.Checked = true;
 			// Selecting the view tool clears the move-wall button's checked state.
 			moveWall.Checked = false;
@@ -946,7 +947,7 @@ namespace SmartLayout
 
 		private void slabs_Click(object sender, System.EventArgs e)
 		{
-			meshView.CurrentDisplay = MeshView.MeshView.DisplayMode.ThreeD;
+			meshView.CurrentDisplay = MeshView.DisplayMode.ThreeD;
 			meshView.trad = false;
 			meshView.cast3D = true;
 			// Open walls are deleted before the volume is computed, so the estimate covers only
@@ -976,7 +977,7 @@ namespace SmartLayout
 			meshView.dispRoom = false;
 			meshView.numFloor = 1;
 			meshView.Input(1,1);						
-			meshView.CurrentDisplay = MeshView.MeshView.DisplayMode.TwoD;
+			meshView.CurrentDisplay = MeshView.DisplayMode.TwoD;
 		}
 
 		private void layout2ToolStripMenuItem_Click(object sender, System.EventArgs e)
@@ -984,7 +985,7 @@ namespace SmartLayout
 			meshView.dispRoom = false;
 			meshView.numFloor = 2;
 			meshView.Input(2,2);
-		    meshView.CurrentDisplay = MeshView.MeshView.DisplayMode.TwoD;
+		    meshView.CurrentDisplay = MeshView.DisplayMode.TwoD;
 		}
 
 		private void layout3ToolStripMenuItem_Click(object sender, System.EventArgs e)
@@ -992,7 +993,7 @@ namespace SmartLayout
 			meshView.dispRoom = false;
 			meshView.numFloor = 1;
 			meshView.Input(3,1);
-		    meshView.CurrentDisplay = MeshView.MeshView.DisplayMode.TwoD;
+		    meshView.CurrentDisplay = MeshView.DisplayMode.TwoD;
 		}
 		private void consroom_Click(object sender, System.EventArgs e)
 		{
@@ -1022,7 +1023,7 @@ namespace SmartLayout
 			// Both slots of the switch selection are reset to -1 before entering Switch mode, so
 			// no earlier pick carries over.
 			meshView.toswitch = new int[2,2]{{-1,-1},{-1,-1}};
-			meshView.CurrentMode = MeshView.MeshView.EnumOperationMode.Switch;
+			meshView.CurrentMode = MeshView.EnumOperationMode.Switch;
 		}
 
 		private void traditionCast_Click(object sender, System.EventArgs e)
@@ -1038,7 +1039,7 @@ namespace SmartLayout
 			meshView.dispRoom = false;
 			meshView.numFloor = 1;
 			meshView.Input(3,1);
-		    meshView.CurrentDisplay = MeshView.MeshView.DisplayMode.TwoD;
+		    meshView.CurrentDisplay = MeshView.DisplayMode.TwoD;
 		}
 
 	}

@@ -1,6 +1,5 @@
 using Emgu.CV;
 using Emgu.CV.Structure;
-using MyCholmodSolver;
 using System;
 using System.Collections.Generic;
 using System.Linq;

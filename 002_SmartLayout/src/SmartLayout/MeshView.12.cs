@@ -13,11 +13,8 @@ namespace SmartLayout
     using Color = System.Drawing.Color;
     using Size = System.Drawing.Size;
     using MyGeometry;
-    using MarkupConverter;
 
     using System.IO;
-    using ShortestPathDijkstra;
-    using Delaunay_Triangulator;
 
     using Tao.Platform.Windows;
     using System.Linq;
@@ -828,6 +825,17 @@ namespace SmartLayout
 
                 output.Close();
             }
+        }
+
+        /// <summary>
+        /// Returns the face's vertex indices in reverse order, which flips the face's winding and
+        /// so the way its normal points.
+        /// </summary>
+        private List<int> InverseOrder(List<int> indices)
+        {
+            List<int> reversed = new List<int>(indices);
+            reversed.Reverse();
+            return reversed;
         }
 
         //Exports wall casts

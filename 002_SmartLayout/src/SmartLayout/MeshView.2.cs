@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Forms;
-using MyCholmodSolver;
 using Tao.Platform.Windows;
 using Tao.OpenGl;
 using MyGeometry;
@@ -826,17 +825,17 @@ namespace SmartLayout
         /// </summary>
         public int LoadImage(int label)
         {
-            Bitmap b = new Bitmap(@"C:\Users\fenlavel\Desktop\Layout\SmartLayout\SmartLayout\icons\wall.jpg");
+            Bitmap b = new Bitmap(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icons", "wall.jpg"));
             if (label==2)
             {
-                b = new Bitmap(@"C:\Users\fenlavel\Desktop\Layout\SmartLayout\SmartLayout\icons\door.jpg");
+                b = new Bitmap(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icons", "door.jpg"));
             }
             if (label == 3)
             {
-                b = new Bitmap(@"C:\Users\fenlavel\Desktop\Layout\SmartLayout\SmartLayout\icons\window.jpg");
+                b = new Bitmap(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icons", "window.jpg"));
             }
             if (label == 4)
-                b = new Bitmap(@"C:\Users\fenlavel\Desktop\Layout\SmartLayout\SmartLayout\icons\concrete.jpg");
+                b = new Bitmap(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icons", "concrete.jpg"));
 
             Rectangle r = new Rectangle(0, 0, b.Width, b.Height);
             BitmapData bmpData = b.LockBits(r, ImageLockMode.ReadWrite, b.PixelFormat);

@@ -80,7 +80,7 @@ namespace SmartLayout
             {
                 if (get0 && get1)
                     break;
-                var v = Distinct(walls[floor][b].roomIndices);
+                Distinct(walls[floor][b].roomIndices);
 
                 //This is not neighbor
                 var t = Intersect(walls[floor][b].roomIndices, walls[floor][ind].roomIndices);

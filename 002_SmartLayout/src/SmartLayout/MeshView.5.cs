@@ -734,5 +734,168 @@ namespace SmartLayout
 			}
 			return diff_h;
 		}
+
+        /// <summary>
+        /// Chooses how many blocks of each size make up the length len. The blocks reach at least
+        /// len, as close to it as they can, and among equally long choices the one with the fewest
+        /// pieces wins. number[i + 1] is the count of blocks[i] and number[0] is the total number
+        /// of pieces. The length of the chosen blocks is left in W2, so the caller trims or moves
+        /// by W2 - len. For example, len = 0.35 with blocks {0.05, 0.06, 0.12} gives {4, 1, 1, 2}:
+        /// one 0.05, one 0.06 and two 0.12, and W2 = 0.35.
+        /// </summary>
+        public int[] PutRods(double[] blocks, double len)
+        {
+            int[] number = new int[blocks.Length + 1];
+            int[] counts = new int[blocks.Length];
+            double best = double.MaxValue;
+            int bestCnt = int.MaxValue;
+            FillRods(blocks, len, blocks.Length - 1, 0.0, counts, number, ref best, ref bestCnt);
+            W2 = best;
+            number[0] = bestCnt;
+            return number;
+        }
+
+        /// <summary>
+        /// Tries every count of blocks[k] down to blocks[1] for PutRods, and tops up with as many
+        /// blocks[0] as it takes to reach len. The best choice so far is kept in number, best (its
+        /// length) and bestCnt (its number of pieces).
+        /// </summary>
+        private void FillRods(double[] blocks, double len, int k, double used, int[] counts, int[] number, ref double best, ref int bestCnt)
+        {
+            int i;
+            if (k == 0)
+            {
+                counts[0] = (int)Math.Ceiling((len - used - thresh) / blocks[0]);
+                if (counts[0] < 0) counts[0] = 0;
+                double total = used + counts[0] * blocks[0];
+                int cnt = CalSum(counts);
+                if (total < best - thresh || (total < best + thresh && cnt < bestCnt))
+                {
+                    best = total;
+                    bestCnt = cnt;
+                    for (i = 0; i < counts.Length; i++)
+                        number[i + 1] = counts[i];
+                }
+                return;
+            }
+            // More blocks of this size are tried until they alone already reach len.
+            for (counts[k] = 0; ; counts[k]++)
+            {
+                FillRods(blocks, len, k - 1, used + counts[k] * blocks[k], counts, number, ref best, ref bestCnt);
+                if (used + counts[k] * blocks[k] >= len - thresh) break;
+            }
+            counts[k] = 0;
+        }
+
+        /// <summary>
+        /// The total number of pieces in counts, the sum of its entries.
+        /// </summary>
+        public int CalSum(int[] counts)
+        {
+            return Sum(counts);
+        }
+
+        /// <summary>
+        /// Marks with 1 the panels of arr that go into the gap l1 before a door, and the rest
+        /// with 0. The marked panels are the set whose total is the longest that still fits in
+        /// the gap (up to thresh over), with the fewest pieces among equally long sets. When even
+        /// the shortest panel is longer than the gap nothing is marked.
+        /// </summary>
+        public int[] FitWindow(double l1, double[] arr)
+        {
+            int i, j, k;
+            int[] marks = new int[arr.Length];
+            // Panels of the same length are interchangeable, so only how many of each length are
+            // taken matters. members[k] lists the entries of arr whose length is sizes[k].
+            List<double> sizes = new List<double>();
+            List<List<int>> members = new List<List<int>>();
+            for (i = 0; i < arr.Length; i++)
+            {
+                for (k = 0; k < sizes.Count; k++)
+                    if (Math.Abs(sizes[k] - arr[i]) < thresh) break;
+                if (k == sizes.Count)
+                {
+                    sizes.Add(arr[i]);
+                    members.Add(new List<int>());
+                }
+                members[k].Add(i);
+            }
+            int[] counts = new int[sizes.Count];
+            int[] bestCounts = new int[sizes.Count];
+            double best = -1;
+            int bestCnt = 0;
+            FitGroups(sizes, members, l1, 0, 0.0, counts, bestCounts, ref best, ref bestCnt);
+            for (k = 0; k < sizes.Count; k++)
+                for (j = 0; j < bestCounts[k]; j++)
+                    marks[members[k][j]] = 1;
+            return marks;
+        }
+
+        /// <summary>
+        /// Tries every count of each panel length from sizes[k] on for FitWindow, as long as the
+        /// total stays within l1, and keeps the best counts in bestCounts.
+        /// </summary>
+        private void FitGroups(List<double> sizes, List<List<int>> members, double l1, int k, double used, int[] counts, int[] bestCounts, ref double best, ref int bestCnt)
+        {
+            if (k == sizes.Count)
+            {
+                int cnt = CalSum(counts);
+                if (used > best + thresh || (used > best - thresh && cnt < bestCnt))
+                {
+                    best = used;
+                    bestCnt = cnt;
+                    Array.Copy(counts, bestCounts, counts.Length);
+                }
+                return;
+            }
+            for (counts[k] = 0; counts[k] <= members[k].Count && used + counts[k] * sizes[k] <= l1 + thresh; counts[k]++)
+                FitGroups(sizes, members, l1, k + 1, used + counts[k] * sizes[k], counts, bestCounts, ref best, ref bestCnt);
+            counts[k] = 0;
+        }
+
+        /// <summary>
+        /// Traditional casting of one wall: the wall is split into standard panels as PutSlab does,
+        /// but both its ends stay where the layout put them, and the panel that overruns a span is
+        /// cut instead. Returns what PutSlab returns, 0 as no end moves, or -1 when the wall cannot
+        /// be laid out.
+        /// </summary>
+        public double TraditionPutSlab(int floor, int i)
+        {
+            // PutSlab moves an end only while one end is unvisited for the wall's orientation, so
+            // marking both ends visited for both orientations keeps the wall in place.
+            walls[floor][i].visit_h[0] = true;
+            walls[floor][i].visit_h[1] = true;
+            walls[floor][i].visit_v[0] = true;
+            walls[floor][i].visit_v[1] = true;
+            return PutSlab(floor, i);
+        }
+
+        /// <summary>
+        /// Prints each cast's castType at the centre of the cast, on every floor: the block index
+        /// for a standard panel, blocks.Length for a door filler and blocks.Length + 1 for a cut
+        /// panel. The labels are drawn slightly in front, so a cast does not hide its own label.
+        /// </summary>
+        public void DrawSlabLabel()
+        {
+            int f, i, j, k;
+            Gl.glDepthRange(0.0, 0.9997000098228455);
+            for (f = 0; f < walls.Count; f++)
+            {
+                for (i = 0; i < walls[f].Count; i++)
+                {
+                    // Merges can leave castType shorter than casts, so only casts with a type get
+                    // a label.
+                    for (j = 0; j < walls[f][i].casts.Count && j < walls[f][i].castType.Count; j++)
+                    {
+                        Vector3d center = new Vector3d();
+                        for (k = 0; k < walls[f][i].casts[j].vertices.Count; k++)
+                            center += walls[f][i].casts[j].vertices[k].Coord;
+                        center /= walls[f][i].casts[j].vertices.Count;
+                        Print3DText(center, walls[f][i].castType[j].ToString());
+                    }
+                }
+            }
+            Gl.glDepthRange(0.0, 1.0);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using MyGeometry;
 
@@ -489,6 +490,31 @@ namespace SmartLayout
             // Builds the room graph from the rooms just loaded into recRooms. It runs for every
             // ind, including values that match no case.
             ConnectGraph(ind);
+        }
+
+        /// <summary>
+        /// Makes one square outline per floor, centred on the origin that the 2D view looks at,
+        /// whose area is totalArea / 100 (the scale Input applies to totalArea afterwards). The
+        /// corners run (max x, min y), (max x, max y), (min x, max y), (min x, min y), so edge 0-1
+        /// and edge 0-3 are the sides, and blimits[f, 0..3] holds min x, min y, max x, max y.
+        /// drawBounds keeps a copy for drawing while RoomLayout edits bounds. Every preset and
+        /// floor gets the same square, so ind is not read.
+        /// </summary>
+        public void InitBoundary(int ind, int nfloor)
+        {
+            double half = Math.Sqrt(totalArea / 100) / 2;
+            bounds = new List<List<Vector2d>>();
+            drawBounds = new List<List<Vector2d>>();
+            blimits = new double[nfloor, 4];
+            for (int f = 0; f < nfloor; f++)
+            {
+                bounds.Add(new List<Vector2d> { new Vector2d(half, -half), new Vector2d(half, half), new Vector2d(-half, half), new Vector2d(-half, -half) });
+                drawBounds.Add(new List<Vector2d>(bounds[f]));
+                blimits[f, 0] = -half;
+                blimits[f, 1] = -half;
+                blimits[f, 2] = half;
+                blimits[f, 3] = half;
+            }
         }
     }
 }

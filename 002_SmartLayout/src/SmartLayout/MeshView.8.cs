@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Tao.Platform.Windows;
 using Tao.OpenGl;
 
-using myOpenGL;
 
 using MyGeometry;
 

@@ -17,7 +17,7 @@ namespace SmartLayout
         /// GlobalFunction and GlobalFuncValue index rods[k + 1] for each k &lt; blocks.Length, so
         /// PutRods must return at least blocks.Length + 1 entries.
         /// </summary>
-        public double[] blocks;
+        public double[] blocks = new double[3];
 
         /// <summary>
         /// Fits every room on the floor with ALGLIB BLEIC. The variables are laid out as four per

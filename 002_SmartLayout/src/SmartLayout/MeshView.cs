@@ -76,6 +76,19 @@ namespace SmartLayout
         public List<Vector3d> t_vertices;
         public List<Vector3d> t_endPoints;
         public List<Vector3d> t_currVertices;
+
+        /// <summary>
+        /// A wall's corners and sizes kept aside, which CopyWall copies into the t_ lists and the
+        /// wall size fields.
+        /// </summary>
+        public class WallCopy
+        {
+            public List<Vector3d> vertices = new List<Vector3d>();
+            public List<Vector3d> endPoints = new List<Vector3d>();
+            public List<Vector3d> currVertices = new List<Vector3d>();
+            public double thickness, height, newwidth, elevation;
+        }
+        public WallCopy wallt = new WallCopy();
         
         public double wallThickness;  
         public double wallHeight;
@@ -171,13 +184,14 @@ namespace SmartLayout
         double[] currLimits = new double[4];
         public bool isOpt = true;
         Room StairRoom = new Room();
+        // Set once layout 5's stair has been taken out for a wall move (MoveCuboid).
+        bool movebegin = false;
         double lastMoveDist = 0;
         int activeFloor = -1;
         int drawFloor = -1;
         int currFloor = -1;
         public double thresh = 1e-6;
         List<double> oriArea = new List<double>();
-        public double[] blocks = new double[3];
         public bool slabdefined = false;
         int[] vertexType = new int[2];
         public int colorindex = 0;
