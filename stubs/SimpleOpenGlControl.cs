@@ -32,6 +32,9 @@ namespace Tao.Platform.Windows
             colorBits = DefaultColorBits;
             depthBits = DefaultDepthBits;
             stencilBits = DefaultStencilBits;
+            // GLControl is a UserControl, which would scale itself by its own font; the
+            // Windows control keeps the size its container gives it.
+            AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
         }
 
         const byte DefaultAccumBits = 0;

@@ -54,7 +54,7 @@ namespace SmartLayout
                     break;
                 case 3:
                     gr = new List<List<int>>();
-                    gr.Add(new List<int> { 1, 4, 3, 1 });
+                    gr.Add(new List<int> { 1, 4, 4, 1 });
                     break;
             }
             graph = new List<List<Graph>>();

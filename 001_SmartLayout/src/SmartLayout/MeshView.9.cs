@@ -879,9 +879,9 @@ namespace SmartLayout
             	Gl.glVertex3d(plane.vertices[i].Coord.x, plane.vertices[i].Coord.y, plane.vertices[i].Coord.z);
         	}
         	Gl.glEnd();
-        	// The x of the label is the endpoint sum divided by 1.5, not 2, so the label is not at
-        	// the midpoint in x. It is then pushed along the wall by twice the wall thickness.
-        	Vector2d wallidxpos = new Vector2d((walls[drawFloor][ind].cuboid.endPoints[0].Coord.x + walls[drawFloor][ind].cuboid.endPoints[1].Coord.x)/1.5, (walls[drawFloor][ind].cuboid.endPoints[0].Coord.y + walls[drawFloor][ind].cuboid.endPoints[1].Coord.y)/2);
+        	// The label starts at the wall's midpoint and is pushed along the wall by twice the wall
+        	// thickness.
+        	Vector2d wallidxpos = new Vector2d((walls[drawFloor][ind].cuboid.endPoints[0].Coord.x + walls[drawFloor][ind].cuboid.endPoints[1].Coord.x)/2, (walls[drawFloor][ind].cuboid.endPoints[0].Coord.y + walls[drawFloor][ind].cuboid.endPoints[1].Coord.y)/2);
         	Vector3d wallvec;
             wallvec = walls[drawFloor][ind].cuboid.endPoints[1].Coord - walls[drawFloor][ind].cuboid.endPoints[0].Coord;
             wallvec = wallvec.Normalize();

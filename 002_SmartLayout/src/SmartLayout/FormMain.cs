@@ -354,7 +354,9 @@ namespace SmartLayout
             // FormMain
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(11F, 24F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            // No font scaling: Mono scales the form but not the split panels' children, which
+            // left the view larger than its window.
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(1306, 729);
             this.Controls.Add(this.toolStrip2);
             this.Controls.Add(this.SegProcess);
@@ -908,12 +910,14 @@ namespace SmartLayout
 			// Returning to 2D also resets the view transformation to identity, dropping any
 			// rotation or zoom applied in 3D.
 			meshView.currTransformation = Matrix4d.IdentityMatrix();
+			meshView.Refresh();
 		}
 
 
 		private void ThreeD_Click(object sender, System.EventArgs e)
 		{
 			meshView.CurrentDisplay = MeshView.DisplayMode.ThreeD;			
+			meshView.Refresh();
 		}
 
 		private void texture_Click(object sender, System.EventArgs e)
@@ -1040,6 +1044,7 @@ namespace SmartLayout
 			meshView.numFloor = 1;
 			meshView.Input(3,1);
 		    meshView.CurrentDisplay = MeshView.DisplayMode.TwoD;
+			meshView.Refresh();
 		}
 
 	}

@@ -493,12 +493,13 @@ namespace SmartLayout
         }
 
         /// <summary>
-        /// Makes one square outline per floor, centred on the origin that the 2D view looks at,
-        /// whose area is totalArea / 100 (the scale Input applies to totalArea afterwards). The
-        /// corners run (max x, min y), (max x, max y), (min x, max y), (min x, min y), so edge 0-1
-        /// and edge 0-3 are the sides, and blimits[f, 0..3] holds min x, min y, max x, max y.
-        /// drawBounds keeps a copy for drawing while RoomLayout edits bounds. Every preset and
-        /// floor gets the same square, so ind is not read.
+        /// Makes one square outline per floor whose area is totalArea / 100 (the scale Input
+        /// applies to totalArea afterwards). Floor 0 is centred on the origin that the 2D view
+        /// looks at, and each further floor 1.2 to the right, the spacing ConnectGraph leaves
+        /// between floors. The corners run (max x, min y), (max x, max y), (min x, max y),
+        /// (min x, min y), so edge 0-1 and edge 0-3 are the sides, and blimits[f, 0..3] holds
+        /// min x, min y, max x, max y. drawBounds keeps a copy for drawing while RoomLayout edits
+        /// bounds. Every preset gets the same squares, so ind is not read.
         /// </summary>
         public void InitBoundary(int ind, int nfloor)
         {
@@ -508,11 +509,12 @@ namespace SmartLayout
             blimits = new double[nfloor, 4];
             for (int f = 0; f < nfloor; f++)
             {
-                bounds.Add(new List<Vector2d> { new Vector2d(half, -half), new Vector2d(half, half), new Vector2d(-half, half), new Vector2d(-half, -half) });
+                double x = f * 1.2;
+                bounds.Add(new List<Vector2d> { new Vector2d(x + half, -half), new Vector2d(x + half, half), new Vector2d(x - half, half), new Vector2d(x - half, -half) });
                 drawBounds.Add(new List<Vector2d>(bounds[f]));
-                blimits[f, 0] = -half;
+                blimits[f, 0] = x - half;
                 blimits[f, 1] = -half;
-                blimits[f, 2] = half;
+                blimits[f, 2] = x + half;
                 blimits[f, 3] = half;
             }
         }
