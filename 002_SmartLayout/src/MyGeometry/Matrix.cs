@@ -57,7 +57,7 @@ namespace MyGeometry
         }
 
         /// <summary>
-        /// The inverse as a new matrix; a singular matrix gives infinite or NaN entries.
+        /// The inverse as a new matrix; for a singular matrix the entries are meaningless.
         /// </summary>
         public Matrix3d Inverse()
         {
@@ -71,10 +71,10 @@ namespace MyGeometry
 
         public static Vector3d operator *(Matrix3d m, Vector3d v)
         {
-            Vector3d r = new Vector3d();
-            for (int i = 0; i < 3; i++)
-                r[i] = m[i, 0] * v.x + m[i, 1] * v.y + m[i, 2] * v.z;
-            return r;
+            return new Vector3d(
+                m[0, 0] * v.x + m[0, 1] * v.y + m[0, 2] * v.z,
+                m[1, 0] * v.x + m[1, 1] * v.y + m[1, 2] * v.z,
+                m[2, 0] * v.x + m[2, 1] * v.y + m[2, 2] * v.z);
         }
     }
 
@@ -85,10 +85,6 @@ namespace MyGeometry
     public class Matrix4d
     {
         double[] e = new double[16];//[row*4+column]
-
-        public Matrix4d()
-        {
-        }
 
         public static Matrix4d IdentityMatrix()
         {
@@ -120,7 +116,7 @@ namespace MyGeometry
         }
 
         /// <summary>
-        /// The inverse as a new matrix; a singular matrix gives infinite or NaN entries.
+        /// The inverse as a new matrix; for a singular matrix the entries are meaningless.
         /// </summary>
         public Matrix4d Inverse()
         {
@@ -161,10 +157,11 @@ namespace MyGeometry
 
         public static Vector4d operator *(Matrix4d m, Vector4d v)
         {
-            Vector4d r = new Vector4d();
-            for (int i = 0; i < 4; i++)
-                r[i] = m[i, 0] * v.x + m[i, 1] * v.y + m[i, 2] * v.z + m[i, 3] * v.w;
-            return r;
+            return new Vector4d(
+                m[0, 0] * v.x + m[0, 1] * v.y + m[0, 2] * v.z + m[0, 3] * v.w,
+                m[1, 0] * v.x + m[1, 1] * v.y + m[1, 2] * v.z + m[1, 3] * v.w,
+                m[2, 0] * v.x + m[2, 1] * v.y + m[2, 2] * v.z + m[2, 3] * v.w,
+                m[3, 0] * v.x + m[3, 1] * v.y + m[3, 2] * v.z + m[3, 3] * v.w);
         }
     }
 
@@ -192,7 +189,7 @@ namespace MyGeometry
             f = v.z * v.z;
         }
 
-        public double this[int row, int column]
+        private double this[int row, int column]
         {
             get
             {

@@ -22,19 +22,6 @@ namespace MyGeometry
             this.y = v.y;
         }
 
-        public double this[int index]
-        {
-            get
-            {
-                return index == 0 ? x : y;
-            }
-            set
-            {
-                if (index == 0) x = value;
-                else y = value;
-            }
-        }
-
         public double Dot(Vector2d v)
         {
             return x * v.x + y * v.y;
@@ -84,11 +71,6 @@ namespace MyGeometry
             return new Vector2d(v1.x - v2.x, v1.y - v2.y);
         }
 
-        public static Vector2d operator -(Vector2d v)
-        {
-            return new Vector2d(-v.x, -v.y);
-        }
-
         public static Vector2d operator *(Vector2d v, double s)
         {
             return new Vector2d(v.x * s, v.y * s);
@@ -125,11 +107,6 @@ namespace MyGeometry
         public override int GetHashCode()
         {
             return x.GetHashCode() ^ (y.GetHashCode() * 31);
-        }
-
-        public override string ToString()
-        {
-            return x + " " + y;
         }
     }
 
@@ -184,12 +161,6 @@ namespace MyGeometry
                 if (index == 1) return y;
                 return z;
             }
-            set
-            {
-                if (index == 0) x = value;
-                else if (index == 1) y = value;
-                else z = value;
-            }
         }
 
         public double Dot(Vector3d v)
@@ -235,11 +206,6 @@ namespace MyGeometry
             return new Vector3d(v1.x - v2.x, v1.y - v2.y, v1.z - v2.z);
         }
 
-        public static Vector3d operator -(Vector3d v)
-        {
-            return new Vector3d(-v.x, -v.y, -v.z);
-        }
-
         public static Vector3d operator *(Vector3d v, double s)
         {
             return new Vector3d(v.x * s, v.y * s, v.z * s);
@@ -253,11 +219,6 @@ namespace MyGeometry
         public static Vector3d operator /(Vector3d v, double s)
         {
             return new Vector3d(v.x / s, v.y / s, v.z / s);
-        }
-
-        public override string ToString()
-        {
-            return x + " " + y + " " + z;
         }
     }
 
@@ -284,29 +245,6 @@ namespace MyGeometry
             this.w = w;
         }
 
-        public double this[int index]
-        {
-            get
-            {
-                if (index == 0) return x;
-                if (index == 1) return y;
-                if (index == 2) return z;
-                return w;
-            }
-            set
-            {
-                if (index == 0) x = value;
-                else if (index == 1) y = value;
-                else if (index == 2) z = value;
-                else w = value;
-            }
-        }
-
-        public double Dot(Vector4d v)
-        {
-            return x * v.x + y * v.y + z * v.z + w * v.w;
-        }
-
         /// <summary>
         /// The first three components; w is dropped, not divided by.
         /// </summary>
@@ -320,24 +258,9 @@ namespace MyGeometry
             return new Vector4d(v1.x + v2.x, v1.y + v2.y, v1.z + v2.z, v1.w + v2.w);
         }
 
-        public static Vector4d operator -(Vector4d v1, Vector4d v2)
-        {
-            return new Vector4d(v1.x - v2.x, v1.y - v2.y, v1.z - v2.z, v1.w - v2.w);
-        }
-
         public static Vector4d operator *(Vector4d v, double s)
         {
             return new Vector4d(v.x * s, v.y * s, v.z * s, v.w * s);
-        }
-
-        public static Vector4d operator *(double s, Vector4d v)
-        {
-            return new Vector4d(v.x * s, v.y * s, v.z * s, v.w * s);
-        }
-
-        public static Vector4d operator /(Vector4d v, double s)
-        {
-            return new Vector4d(v.x / s, v.y / s, v.z / s, v.w / s);
         }
     }
 
