@@ -282,8 +282,7 @@ namespace MyGeometry
                     {
                         if (m[p, q] == 0) continue;
                         double theta = (m[q, q] - m[p, p]) / (2 * m[p, q]);
-                        double t = Math.Sign(theta) / (Math.Abs(theta) + Math.Sqrt(theta * theta + 1));
-                        if (theta == 0) t = 1;
+                        double t = (theta >= 0 ? 1 : -1) / (Math.Abs(theta) + Math.Sqrt(theta * theta + 1));
                         double cs = 1 / Math.Sqrt(t * t + 1);
                         double sn = t * cs;
                         for (int k = 0; k < 3; k++)
