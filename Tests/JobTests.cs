@@ -98,5 +98,120 @@ namespace SmartLayout.Tests
                 }
             }
         }
-    }
+    
+        Vector3d Middle(Wall w)
+        {
+            return (w.endPoints[0].Coord + w.endPoints[1].Coord) / 2;
+        }
+
+        [Fact]
+        public void DraggingAnInnerWallMovesItsRoomsAndLeavesNoGapOrOverlap()
+        {
+            LaidOut();
+            Ui.Click(form, "moveWall");
+            Assert.Equal(MeshView.EnumOperationMode.MoveWall, view.CurrentMode);
+
+            int j = Walls[0].FindIndex(w => Math.Abs(w.direction.x) < 1e-6 && !view.OnBoundary(0,
+                new Vector2d(w.endPoints[0].Coord.x, w.endPoints[0].Coord.y), new Vector2d(w.endPoints[1].Coord.x, w.endPoints[1].Coord.y)));
+            List<string> beside = Rooms[0].Where(r => r.wallIndices.Contains(j)).Select(r => r.name).ToList();
+            Dictionary<string, double> before = Rooms[0].ToDictionary(r => r.name, r => r.center.x);
+            System.Drawing.Point at = Ui.ScreenOf(view, Middle(Walls[0][j]));
+
+            Ui.Mouse(view, "OnMouseMove", MouseButtons.None, at);
+            Assert.Equal(j, ((int[])Ui.Field(view, "moveCuboid"))[1]);
+            Ui.Drag(view, MouseButtons.Left, at, new System.Drawing.Point(at.X - 30, at.Y));
+
+            Assert.Equal(2, beside.Count);
+            Assert.All(beside, name => Assert.NotEqual(before[name], Rooms[0].First(r => r.name == name).center.x, 3));
+            Assert.NotEmpty(Walls[0]);
+            Assert.False(view.FindInsideGaps(0));
+            Assert.False(view.FindOverlaps(0, 1));
+        }
+
+        [Fact]
+        public void TwoClicksSwitchTwoRoomsOfAFloor()
+        {
+            LaidOut();
+            view.isOpt = false;
+            Ui.Click(form, "switchrooms");
+            Room bath = Rooms[0].First(r => r.name == "Bath"), bed = Rooms[0].First(r => r.name == "Bed_1");
+            int bathIndex = Rooms[0].IndexOf(bath), bedIndex = Rooms[0].IndexOf(bed);
+            Vector2d bathCentre = bath.center, bedCentre = bed.center;
+            double bathLength = bath.length, bedWidth = bed.width;
+            List<int> bathWalls = new List<int>(bath.wallIndices);
+
+            foreach (Room r in new[] { bath, bed })
+            {
+                System.Drawing.Point at = Ui.ScreenOf(view, new Vector3d(r.center.x, r.center.y, 0));
+                Ui.Mouse(view, "OnMouseDown", MouseButtons.Left, at);
+                Ui.Mouse(view, "OnMouseUp", MouseButtons.Left, at);
+            }
+
+            Assert.Equal(bedCentre.x, bath.center.x, 9);
+            Assert.Equal(bedCentre.y, bath.center.y, 9);
+            Assert.Equal(bathCentre.x, bed.center.x, 9);
+            Assert.Equal(bathLength, bed.length, 9);
+            Assert.Equal(bedWidth, bath.width, 9);
+            Assert.All(bathWalls, w => Assert.Contains(bedIndex, Walls[0][w].roomIndices));
+        }
+
+        [Fact]
+        public void ViewToolRotatesThe3DViewOnRelease()
+        {
+            Ui.Click(form, "ThreeD");
+            Ui.Click(form, "view");
+            System.Drawing.Point centre = new System.Drawing.Point(view.Width / 2, view.Height / 2);
+            Ui.Drag(view, MouseButtons.Left, centre, new System.Drawing.Point(centre.X + 80, centre.Y));
+
+            Matrix4d m = view.currTransformation;
+            // a rotation: orthonormal rows, determinant 1, no translation, and not the identity
+            for (int r = 0; r < 3; r++)
+            {
+                Vector3d row = new Vector3d(m[r, 0], m[r, 1], m[r, 2]);
+                Assert.Equal(1.0, row.Length(), 6);
+                Assert.Equal(0.0, m[r, 3], 9);
+            }
+            Vector3d x = new Vector3d(m[0, 0], m[0, 1], m[0, 2]), y = new Vector3d(m[1, 0], m[1, 1], m[1, 2]);
+            Assert.Equal(0.0, x.Dot(y), 6);
+            Assert.Equal(1.0, x.Cross(y).Dot(new Vector3d(m[2, 0], m[2, 1], m[2, 2])), 6);
+            Assert.True(m[0, 0] < 0.999);
+        }
+
+        [Theory]
+        [InlineData("off", "OFF\n4 2 0\n0 0 0\n1 0 0\n1 1 0\n0 1 0\n3 0 1 2\n3 0 2 3\n", 4, 2)]
+        [InlineData("obj", "v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nv 0 0 1\nf 1 2 3 4\nf 1 2 5\n", 5, 3)]
+        public void MeshFileLoadsIntoARecordAndIsDrawn(string suffix, string text, int vertices, int faces)
+        {
+            // the steps of FormMain.LoadMesh after its file dialog
+            Mesh mesh = new Mesh(new StreamReader(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(text))), suffix);
+            MeshRecord rec = new MeshRecord(mesh);
+            view.meshes.Add(rec);
+            view.MeshRecord = rec;
+            form.AddTabObject(rec);
+            view.Refresh();
+
+            Assert.Equal(vertices, view.MeshRecord.Mesh.VertexCount);
+            Assert.Equal(faces, view.MeshRecord.Mesh.FaceCount);
+            Assert.Equal(faces * 3, mesh.FaceIndex.Length);
+        }
+
+        [Fact]
+        public void SavedCameraLoadsBackTheSameTransformation()
+        {
+            Matrix4d m = Matrix4d.IdentityMatrix();
+            m[0, 1] = 0.25;
+            m[2, 3] = -1.5;
+            view.currTransformation = m;
+            MemoryStream file = new MemoryStream();
+            StreamWriter w = new StreamWriter(file);
+            view.SaveTransformationMatrix(w);
+            w.Flush();
+            view.currTransformation = Matrix4d.IdentityMatrix();
+            file.Position = 0;
+            view.LoadTransformationMatrix(new StreamReader(file));
+            for (int r = 0; r < 4; r++)
+                for (int c = 0; c < 4; c++)
+                    Assert.Equal(m[r, c], view.currTransformation[r, c]);
+        }
+}
 }

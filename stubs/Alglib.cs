@@ -372,6 +372,11 @@ public class alglib
                             step /= 2;
                         }
                     }
+                    // A decrease at the level of round-off in f is no progress.
+                    if (accepted && f - fNew <= 1e-15 * Math.Abs(f))
+                    {
+                        accepted = false;
+                    }
                     if (!accepted)
                     {
                         if (h != null)
@@ -420,8 +425,10 @@ public class alglib
                 }
                 // The moves within the working set have stopped: release the inequality row with
                 // the most negative multiplier, if any, unless the pass since the last release
-                // moved the point by no more than the outer epsx.
-                int release = MostNegativeMultiplier(g);
+                // moved the point by no more than the outer epsx. The projected gradient left
+                // over measures how exact the multipliers are, so only a multiplier well below
+                // minus that counts.
+                int release = MostNegativeMultiplier(g, 10 * pNorm);
                 if (release < 0)
                 {
                     return stop;
@@ -450,10 +457,11 @@ public class alglib
         }
 
         /// <summary>
-        /// The working-set inequality row whose multiplier mu is most negative, or -1. The
-        /// multipliers solve g + sum of mu_k a_k = 0 in least squares, that is r mu = -q g.
+        /// The working-set inequality row whose multiplier mu is most negative and below
+        /// -tolerance, or -1. The multipliers solve g + sum of mu_k a_k = 0 in least squares,
+        /// that is r mu = -q g.
         /// </summary>
-        int MostNegativeMultiplier(double[] g)
+        int MostNegativeMultiplier(double[] g, double tolerance)
         {
             int k = working.Count;
             double[] mu = new double[k];
@@ -468,7 +476,7 @@ public class alglib
             }
             double gNorm = Math.Sqrt(Dot(g, g));
             int release = -1;
-            double lowest = -1e-10 * Math.Max(1, gNorm);
+            double lowest = -Math.Max(tolerance, 1e-10 * Math.Max(1, gNorm));
             for (int i = 0; i < k; i++)
             {
                 if (!equality[working[i]] && mu[i] < lowest)

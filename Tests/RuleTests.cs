@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+namespace SmartLayout.Tests
+{
+    // The rules the jobs rest on, from the laid-out preset.
+    public class RuleTests : IDisposable
+    {
+        readonly FormMain form = Ui.NewForm();
+        readonly MeshView view;
+
+        public RuleTests()
+        {
+            view = form.GetMeshView();
+            Ui.Click(form, "input_graph");
+            Ui.Click(form, "consroom");
+        }
+
+        public void Dispose()
+        {
+            form.Dispose();
+        }
+
+        [Fact]
+        public void GlobalOptimLoosensConstraintsThatCannotBeMetUntilTheSolverConverges()
+        {
+            view.GetNeigborsOnAFloor(0);
+            List<int>[] neigbs = (List<int>[])Ui.Field(view, "neigbs");
+            // rooms 0 and 1 each on the left of the other: with sides of at least 0.05 this holds
+            // only once the tolerance has grown past 0.05
+            neigbs[0].Add(1);
+            neigbs[4].Add(0);
+            typeof(MeshView).GetField("minLenOfWall", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view, 0.05);
+
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                view.GlobalOptim(0, false);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            // GlobalOptim prints the solver's termination type after each pass
+            List<int> passes = output.ToString().Split('\n').Select(l => l.Trim())
+                .Where(l => l.Length > 0 && l.All(c => char.IsDigit(c) || c == '-')).Select(int.Parse).ToList();
+            Assert.True(passes.Count > 1);
+            Assert.All(passes.Take(passes.Count - 1), t => Assert.True(t < 0));
+            Assert.True(passes.Last() >= 0);
+        }
+    }
+}
