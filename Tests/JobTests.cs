@@ -213,5 +213,40 @@ namespace SmartLayout.Tests
                 for (int c = 0; c < 4; c++)
                     Assert.Equal(m[r, c], view.currTransformation[r, c]);
         }
+
+        [Fact]
+        public void CastingConcretesSplitsTheWallsAndReportsThePieces()
+        {
+            LaidOut();
+            Ui.Click(form, "slabs");
+            Assert.Equal(MeshView.DisplayMode.ThreeD, view.CurrentDisplay);
+            Assert.Equal(-1, view.Dismatch());
+            int pieces = 0;
+            foreach (Wall w in Walls[0])
+            {
+                Assert.NotEmpty(w.casts);
+                // every piece is counted once, under the block size it was cut from
+                Assert.Equal(w.casts.Count, w.slabType.Sum());
+                pieces += w.casts.Count;
+            }
+            string report = ((TextBox)Ui.Field(form, "textBoxOutputText")).Lines.First(l => l.StartsWith("Precast pieces per block type: "));
+            int[] counts = report.Substring(report.IndexOf(':') + 1).Split(',').Select(int.Parse).ToArray();
+            Assert.Equal(2 * view.blocks.Length, counts.Length);
+            Assert.Equal(pieces, counts.Take(view.blocks.Length).Sum());
+
+            // "move a wall" in 3D is Selection: a click picks the piece under the mouse
+            Ui.Click(form, "moveWall");
+            Assert.Equal(MeshView.EnumOperationMode.Selection, view.CurrentMode);
+            int k = Walls[0].FindIndex(w => w.casts.Count > 2);
+            Plane cast = Walls[0][k].casts[1];
+            Vector3d middle = new Vector3d();
+            foreach (Vertex v in cast.vertices)
+                middle += v.Coord / cast.vertices.Count;
+            System.Drawing.Point at = Ui.ScreenOf(view, middle);
+            Ui.Mouse(view, "OnMouseDown", MouseButtons.Left, at);
+            Ui.Mouse(view, "OnMouseUp", MouseButtons.Left, at);
+            int[] picked = ((List<int[]>)Ui.Field(view, "pickCasts")).Single();
+            Assert.Equal(new[] { 0, k, 1 }, picked);
+        }
 }
 }

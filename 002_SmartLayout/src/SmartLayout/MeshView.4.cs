@@ -126,10 +126,12 @@ namespace SmartLayout
                 ind++;
                 if (ymax > ygmax) ygmax = ymax;
                 if (ymin < ygmin) ygmin = ymin;
-                // Takes the removed panel out of the wall's per-block tally. A non-standard length
-                // matches no block and changes nothing.
+                // Takes the removed panel out of the wall's per-block tally, under the size it was
+                // counted as: its castType, or for a cut panel or filler the smallest block that
+                // covers it.
                 for (k = 0; k < blocks.Length; k++)
-                    if (Math.Abs((walls[floorind][wallind].casts[castind].vertices[0].Coord - walls[floorind][wallind].casts[castind].vertices[3].Coord).Length() - blocks[k]) < thresh)
+                    if (walls[floorind][wallind].castType[castind] == k || (walls[floorind][wallind].castType[castind] >= blocks.Length
+                        && (walls[floorind][wallind].casts[castind].vertices[0].Coord - walls[floorind][wallind].casts[castind].vertices[3].Coord).Length() < blocks[k] + thresh))
                     {
                         walls[floorind][wallind].slabType[k]--;
                         break;

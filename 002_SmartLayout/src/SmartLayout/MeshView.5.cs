@@ -186,10 +186,10 @@ namespace SmartLayout
                 if(i == index) continue;
                 for (j = 0; j < 2; j++)
                 {
-                    if ((walls[floor][index].endPoints[j].Coord - walls[floor][index].endPoints[0].Coord).Length() < thresh || (walls[floor][index].endPoints[j].Coord - walls[floor][index].endPoints[1].Coord).Length() < thresh)
+                    if ((walls[floor][i].endPoints[j].Coord - walls[floor][index].endPoints[0].Coord).Length() < thresh || (walls[floor][i].endPoints[j].Coord - walls[floor][index].endPoints[1].Coord).Length() < thresh)
                     {
-                        if (b) walls[floor][index].visit_h[j] = true;
-                        else walls[floor][index].visit_v[j] = true;
+                        if (b) walls[floor][i].visit_h[j] = true;
+                        else walls[floor][i].visit_v[j] = true;
                     }
                 }
             }
