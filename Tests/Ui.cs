@@ -3,6 +3,9 @@ using System.Reflection;
 using System.Windows.Forms;
 using MyGeometry;
 
+// Windows Forms and the GL contexts belong to one thread: the tests take turns.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SmartLayout.Tests
 {
     // Drives FormMain as a user does: through its toolbar buttons' click handlers and the view's
