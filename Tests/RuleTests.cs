@@ -55,5 +55,24 @@ namespace SmartLayout.Tests
             Assert.All(passes.Take(passes.Count - 1), t => Assert.True(t < 0));
             Assert.True(passes.Last() >= 0);
         }
-    }
+    
+        [Fact]
+        public void APresetOfTwoFloorsGetsOneOutlineAFloorSideBySide()
+        {
+            view.numFloor = 2;
+            view.Input(2, 2);
+            List<List<MyGeometry.Vector2d>> bounds = (List<List<MyGeometry.Vector2d>>)Ui.Field(view, "bounds");
+            List<List<MyGeometry.Room>> rooms = (List<List<MyGeometry.Room>>)Ui.Field(view, "recRooms");
+            Assert.Equal(2, bounds.Count);
+            Assert.Equal(2, rooms.Count);
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.Equal(bounds[0][i].x + 1.2, bounds[1][i].x, 9);
+                Assert.Equal(bounds[0][i].y, bounds[1][i].y, 9);
+            }
+            Assert.Equal(bounds[1][0].x - bounds[1][2].x, ((double[,])Ui.Field(view, "blimits"))[1, 2] - ((double[,])Ui.Field(view, "blimits"))[1, 0], 9);
+            // every room of the upper floor starts at that floor's centre
+            Assert.All(rooms[1], r => Assert.Equal(1.2, r.center.x, 9));
+        }
+}
 }
