@@ -170,7 +170,7 @@ namespace MyGeometry
             //set the upper half
             if (label == 1)
             {
-                SetUpperVertices();
+                UpdateUpperVertices();
             }
             else if (label == 2)
             {
@@ -275,10 +275,10 @@ namespace MyGeometry
             if ((leftRight == 0) && (upDown==1))
             {
                 vertices[0].Coord = endPoints[0].Coord - halfThick*normal;
-                vertices[0].Coord = vertices[0].Coord + direction*halfLeftThick;
+                vertices[0].Coord = vertices[0].Coord - direction*halfLeftThick;
 
                 vertices[1].Coord = endPoints[0].Coord + halfThick*normal;
-                vertices[1].Coord = vertices[1].Coord - direction * halfLeftThick;
+                vertices[1].Coord = vertices[1].Coord + direction * halfLeftThick;
             }
 
             if ((leftRight != 0) && (upDown == 0))
@@ -368,21 +368,22 @@ namespace MyGeometry
             if (kind != 0)
             {
                 // The new endpoint is the midpoint of base corners 0 and 1 (and of 2 and 3 for end
-                // 1).
-                this.endPoints[0].Coord = (this.planes[0].vertices[0].Coord - normal * (newThickness - thickness) / 2 + this.planes[0].vertices[1].Coord + normal * (newThickness - thickness) / 2) / 2;
-                this.endPoints[1].Coord = (this.planes[0].vertices[2].Coord + normal * (newThickness - thickness) / 2 + this.planes[0].vertices[3].Coord - normal * (newThickness - thickness) / 2) / 2;
+                // 1), less the extension past that end.
+                this.endPoints[0].Coord = (this.planes[0].vertices[0].Coord - normal * (newThickness - thickness) / 2 + this.planes[0].vertices[1].Coord + normal * (newThickness - thickness) / 2) / 2 + direction * (this.leftThick / 2);
+                this.endPoints[1].Coord = (this.planes[0].vertices[2].Coord + normal * (newThickness - thickness) / 2 + this.planes[0].vertices[3].Coord - normal * (newThickness - thickness) / 2) / 2 - direction * (this.rightThick / 2);
             }
             this.leftThick = leftThick;
             this.rightThick = rightThick;
             this.SetBaseVertices();
             if (label == 1)
             {
-                SetUpperVertices();
+                UpdateUpperVertices();
             }
             else if (label == 2)
             {
                 SetUpperVerticesDoor();
             }
+            UpdateCurrVertices(mat);
             for (int i = 0; i < planes.Count; i++)
             {
                 planes[i].UpdateVertexRelatedInfo();
@@ -399,12 +400,13 @@ namespace MyGeometry
             this.SetBaseVertices();
             if (label == 1)
             {
-                SetUpperVertices();
+                UpdateUpperVertices();
             }
             else if (label == 2)
             {
                 SetUpperVerticesDoor();
             }
+            UpdateCurrVertices(mat);
 
             for (int i = 0; i < planes.Count; i++)
             {
