@@ -234,15 +234,15 @@ namespace MyGeometry
         }
 
         /// <summary>
-        /// Here length spans x and width spans y. The list must already hold four corners, as the
+        /// As in the constructor, width spans x and length spans y. The list must already hold four corners, as the
         /// indexed assignments throw otherwise.
         /// </summary>
         public void UpdateVertex()
         {
-            this.vertex[0] = new Vector2d(center.x + this.length / 2, center.y - this.width / 2);
-            this.vertex[1] = new Vector2d(center.x + this.length / 2, center.y + this.width / 2);
-            this.vertex[2] = new Vector2d(center.x - this.length / 2, center.y + this.width / 2);
-            this.vertex[3] = new Vector2d(center.x - this.length / 2, center.y - this.width / 2);
+            this.vertex[0] = new Vector2d(center.x + this.width / 2, center.y - this.length / 2);
+            this.vertex[1] = new Vector2d(center.x + this.width / 2, center.y + this.length / 2);
+            this.vertex[2] = new Vector2d(center.x - this.width / 2, center.y + this.length / 2);
+            this.vertex[3] = new Vector2d(center.x - this.width / 2, center.y - this.length / 2);
         }
 
         /// <summary>
