@@ -399,7 +399,7 @@ namespace SmartLayout
                 }
             }
 
-            if (nodeid != -1)
+            if (nodeid != -1 && treeNodes[nodeid].child1 != null)
             {
                 int[][] seg = new int[2][];
                 SplitNode(nodeid, out seg[0], out seg[1]);
@@ -527,14 +527,23 @@ namespace SmartLayout
             }
 
             List<int[]> newSegmentation = new List<int[]>();
+            Dictionary<int, int> newMap = new Dictionary<int, int>();
+            int firstNode = -1;
             for (int i = 0; i < originalLength; ++i)
             {
                 if (!flags[i])
+                {
+                    newMap.Add(newSegmentation.Count, mapSegmentNode[i]);
                     newSegmentation.Add(segmentation[i]);
+                }
+                else if (firstNode == -1)
+                    firstNode = mapSegmentNode[i];
             }
 
+            newMap.Add(newSegmentation.Count, firstNode);
             newSegmentation.Add(newSeg.ToArray());
 
+            mapSegmentNode = newMap;
             segmentation = newSegmentation.ToArray();
         }
 
