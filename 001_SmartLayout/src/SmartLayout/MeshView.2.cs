@@ -322,11 +322,11 @@ namespace SmartLayout
                                 walls[floor][pIndex].vertexType[1] = vertexType[1];
                                 walls[floor][pIndex].type = type;
 
+                                walls[floor][pIndex].direction = dir;
+                                walls[floor][pIndex].normal = nor;
                                 walls[floor][pIndex].cuboid = new MyGeometry.Cuboid(1, pIndex, u, nnv, vv, wallThickness, wallHeight,
                                 wallElevation, walls[floor][pIndex].direction, walls[floor][pIndex].normal, trans);
                                 cuboids[floor].Add(walls[floor][pIndex].cuboid);
-                                walls[floor][pIndex].direction = dir;
-                                walls[floor][pIndex].normal = nor;
                                 walls[floor][pIndex].cuboidIndex = cuboids[floor].Count - 1;
                                 u = new Vertex(nnv);
 
@@ -464,7 +464,7 @@ namespace SmartLayout
             // is then re-optimised with GlobalOptim's second argument set to true.
             for (i = 0; i < numFloor; i++)
             {
-                if (i == floor)
+                if (i == floor || stair == -1)
                     continue;
 
                 for (int j = 0; j < recRooms[i].Count; j++)
