@@ -543,7 +543,7 @@ namespace SmartLayout
                             else
                             {
                                 recRooms[floor][recind2].center.y -= 0.5 * diff;
-                                recRooms[floor][recind2].length -= diff;
+                                recRooms[floor][recind2].length += diff;
                                 //reset vertex
                                 recRooms[floor][recind2].vertex[0] = new Vector2d(recRooms[floor][recind2].vertex[0].x, recRooms[floor][recind].vertex[1].y);
                                 recRooms[floor][recind2].vertex[3] = new Vector2d(recRooms[floor][recind2].vertex[3].x, recRooms[floor][recind].vertex[1].y);
@@ -569,7 +569,7 @@ namespace SmartLayout
                             else
                             {
                                 recRooms[floor][recind2].center.x -= 0.5 * diff;
-                                recRooms[floor][recind2].width -= diff;
+                                recRooms[floor][recind2].width += diff;
                                 //reset vertex
                                 recRooms[floor][recind2].vertex[2] = new Vector2d(recRooms[floor][recind].vertex[0].x, recRooms[floor][recind2].vertex[2].y);
                                 recRooms[floor][recind2].vertex[3] = new Vector2d(recRooms[floor][recind].vertex[0].x, recRooms[floor][recind2].vertex[3].y);
@@ -669,8 +669,8 @@ namespace SmartLayout
                             recRooms[floor][k].vertex[0] = new Vector2d(orix, recRooms[floor][k].vertex[0].y);
                             recRooms[floor][k].vertex[1] = new Vector2d(orix, recRooms[floor][k].vertex[1].y);
                             // width changes by the full diff and the centre by half of it, which
-                            // keeps the opposite side still. The sign is used as it stands for
-                            // both sides.
+                            // keeps the opposite side still. For the left side the width takes
+                            // the opposite sign.
                             recRooms[floor][k].width += diff;
                             recRooms[floor][k].center += diff / 2.0 * posiy;
                         }
@@ -679,7 +679,7 @@ namespace SmartLayout
                         {
                             recRooms[floor][k].vertex[2] = new Vector2d(orix, recRooms[floor][k].vertex[2].y);
                             recRooms[floor][k].vertex[3] = new Vector2d(orix, recRooms[floor][k].vertex[3].y);
-                            recRooms[floor][k].width += diff;
+                            recRooms[floor][k].width -= diff;
                             recRooms[floor][k].center += diff / 2.0 * posiy;
                         }
                         
@@ -699,7 +699,7 @@ namespace SmartLayout
                         {
                             recRooms[floor][k].vertex[0] = new Vector2d(recRooms[floor][k].vertex[0].x, oriy);
                             recRooms[floor][k].vertex[3] = new Vector2d(recRooms[floor][k].vertex[3].x, oriy);
-                            recRooms[floor][k].length += diff;
+                            recRooms[floor][k].length -= diff;
                             recRooms[floor][k].center += diff / 2.0 * posiy;
                         }
                         diff = oriy - recRooms[floor][k].vertex[1].y;
