@@ -214,6 +214,30 @@ namespace SmartLayout
                 constrs[ind][stairInd * 4 + 3] = 1;
                 constrs[ind][m0] = initialv[stairInd * 4 + 3] - thresh;
                 ct_le.Add(1);
+
+                constrs.Add(new double[m0 + 1]);
+                ind = constrs.Count - 1;
+                constrs[ind][stairInd * 4] = 1;
+                constrs[ind][m0] = initialv[stairInd * 4] - thresh;
+                ct_le.Add(1);
+
+                constrs.Add(new double[m0 + 1]);
+                ind = constrs.Count - 1;
+                constrs[ind][stairInd * 4 + 1] = 1;
+                constrs[ind][m0] = initialv[stairInd * 4 + 1] + thresh;
+                ct_le.Add(-1);
+
+                constrs.Add(new double[m0 + 1]);
+                ind = constrs.Count - 1;
+                constrs[ind][stairInd * 4 + 2] = 1;
+                constrs[ind][m0] = initialv[stairInd * 4 + 2] - thresh;
+                ct_le.Add(1);
+
+                constrs.Add(new double[m0 + 1]);
+                ind = constrs.Count - 1;
+                constrs[ind][stairInd * 4 + 3] = 1;
+                constrs[ind][m0] = initialv[stairInd * 4 + 3] + thresh;
+                ct_le.Add(-1);
             }
 
             ct = ct_le.ToArray();
@@ -728,7 +752,7 @@ namespace SmartLayout
                                 if (i >= bounds[floor].Count / 2 && bdInds[i - bdInds.Length / 2].IndexOf(ind) != -1)
                                 {
                                     recRooms[floor][ind].center.x -= a / 2.0;
-                                    recRooms[floor][ind].width -= a;
+                                    recRooms[floor][ind].width += a;
                                 }
                                 else recRooms[floor][ind].center.x -= a;
                             }
@@ -759,7 +783,7 @@ namespace SmartLayout
                                 if (i >= bounds[floor].Count / 2 && bdInds[i - bdInds.Length / 2].IndexOf(ind) != -1)
                                 {
                                     recRooms[floor][ind].center.y -= a / 2.0;
-                                    recRooms[floor][ind].length -= a;
+                                    recRooms[floor][ind].length += a;
                                 }
                                 else recRooms[floor][ind].center.y -= a;
                             }
@@ -805,7 +829,7 @@ namespace SmartLayout
                             else
                             {
                                 recRooms[floor][ind0].center.y -= 0.5 * a;
-                                recRooms[floor][ind0].length -= a;
+                                recRooms[floor][ind0].length += a;
                                 recRooms[floor][ind0].vertex[0] = new Vector2d(recRooms[floor][ind0].vertex[0].x, recRooms[floor][ind].vertex[1].y);
                                 recRooms[floor][ind0].vertex[3] = new Vector2d(recRooms[floor][ind0].vertex[3].x, recRooms[floor][ind].vertex[1].y);
                             }
@@ -828,7 +852,7 @@ namespace SmartLayout
                             else
                             {
                                 recRooms[floor][ind0].center.x -= 0.5 * a;
-                                recRooms[floor][ind0].width -= a;
+                                recRooms[floor][ind0].width += a;
                                 recRooms[floor][ind0].vertex[2] = new Vector2d(recRooms[floor][ind].vertex[0].x, recRooms[floor][ind0].vertex[2].y);
                                 recRooms[floor][ind0].vertex[3] = new Vector2d(recRooms[floor][ind].vertex[0].x, recRooms[floor][ind0].vertex[3].y);
                             }
