@@ -38,7 +38,7 @@ namespace SmartLayout
                     {
                         xList.Add(recRooms[floor][i].vertex[j].x);
                     }
-                    else if (!Contain(yList, recRooms[floor][i].vertex[j].y))
+                    if (!Contain(yList, recRooms[floor][i].vertex[j].y))
                     {
                         yList.Add(recRooms[floor][i].vertex[j].y);
                     }
@@ -288,7 +288,7 @@ namespace SmartLayout
                     {
                         xList.Add(recRooms[floor][i].vertex[j].x);
                     }
-                    else if (!Contain(yList, recRooms[floor][i].vertex[j].y))
+                    if (!Contain(yList, recRooms[floor][i].vertex[j].y))
                     {
                         yList.Add(recRooms[floor][i].vertex[j].y);
                     }
@@ -423,7 +423,7 @@ namespace SmartLayout
                         newVertex2 = new Vector2d(recRooms[floor][k].vertex[holeIndSet[3]]);
                         // A vertical shared edge moves along x. Example: overlap left=4, right=6,
                         // with the edge at x=4. Then delta=2, the edge moves to 6 and width
-                        // changes by the signed delta.
+                        // shrinks by the size of delta.
                         if (Math.Abs(newVertex1.x - newVertex2.x) < thresh)
                         {
                             if (Math.Abs(newVertex1.x - x1) < thresh)
@@ -436,12 +436,12 @@ namespace SmartLayout
                             }
                             recRooms[floor][k].vertex[holeIndSet[1]] += delta * (new Vector2d(1, 0));
                             recRooms[floor][k].vertex[holeIndSet[3]] += delta * (new Vector2d(1, 0));
-                            recRooms[floor][k].width += delta;
+                            recRooms[floor][k].width -= Math.Abs(delta);
                         }
                         else
                         {
                             // A horizontal shared edge moves along y between bottom and top in the
-                            // same way, changing length.
+                            // same way, shrinking length.
                             if (Math.Abs(newVertex1.y - x2) < thresh)
                             {
                                 delta = y2 - newVertex1.y;
@@ -452,7 +452,7 @@ namespace SmartLayout
                             }
                             recRooms[floor][k].vertex[holeIndSet[1]] += delta * (new Vector2d(0, 1));
                             recRooms[floor][k].vertex[holeIndSet[3]] += delta * (new Vector2d(0, 1));
-                            recRooms[floor][k].length += delta;
+                            recRooms[floor][k].length -= Math.Abs(delta);
                         }
                     }
                     break;
