@@ -123,7 +123,7 @@ namespace SmartLayout
                         {
                             recRooms[floor][n].vertex[2] = new Vector2d(x, recRooms[floor][n].vertex[2].y);
                             recRooms[floor][n].vertex[3] = new Vector2d(x, recRooms[floor][n].vertex[3].y);
-                            recRooms[floor][n].width = recRooms[floor][n].width + diff;
+                            recRooms[floor][n].width = recRooms[floor][n].width - diff;
                             recRooms[floor][n].center = recRooms[floor][n].center + 0.5 * diff * xD;
                         }
                     }
@@ -139,7 +139,7 @@ namespace SmartLayout
                         {
                             recRooms[floor][n].vertex[0] = new Vector2d(recRooms[floor][n].vertex[0].x, y);
                             recRooms[floor][n].vertex[3] = new Vector2d(recRooms[floor][n].vertex[3].x, y);
-                            recRooms[floor][n].length = recRooms[floor][n].length + diff;
+                            recRooms[floor][n].length = recRooms[floor][n].length - diff;
                             recRooms[floor][n].center = recRooms[floor][n].center + 0.5 * diff * yD;
                         }
                         diff = y - recRooms[floor][n].vertex[1].y;
@@ -400,7 +400,7 @@ namespace SmartLayout
                     recRooms[floor][rind].center.x = recRooms[floor][rind].center.x + Dx / 2.0;
                     recRooms[floor][rind].width += Math.Abs(Dx);
                 }
-                else
+                else if (UorD == 2 || UorD == 3)
                 {
                     if (Math.Abs(recRooms[floor][rind].vertex[vind].y - Y1) < EPS)
                     {
@@ -603,7 +603,8 @@ namespace SmartLayout
                             lap = X1 - fm.x;
                         recRooms[floor][j].vertex[pm[1]] = recRooms[floor][j].vertex[pm[1]] + lap * Ld;
                         recRooms[floor][j].vertex[pm[3]] = recRooms[floor][j].vertex[pm[3]] + lap * Ld;
-                        recRooms[floor][j].width += lap;
+                        recRooms[floor][j].width -= Math.Abs(lap);
+                        recRooms[floor][j].center = recRooms[floor][j].center + 0.5 * lap * Ld;
                     }
                     else
                     {
@@ -613,7 +614,8 @@ namespace SmartLayout
                             lap = Y1 - fm.y;
                         recRooms[floor][j].vertex[pm[1]] = recRooms[floor][j].vertex[pm[1]] + lap * Td;
                         recRooms[floor][j].vertex[pm[3]] = recRooms[floor][j].vertex[pm[3]] + lap * Td;
-                        recRooms[floor][j].length += lap;
+                        recRooms[floor][j].length -= Math.Abs(lap);
+                        recRooms[floor][j].center = recRooms[floor][j].center + 0.5 * lap * Td;
                     }
                     break;
                 }
@@ -683,7 +685,7 @@ namespace SmartLayout
                                 k = nlaps[index][l];
                                 // A merge is vetoed when a room covering j has a side from vertex
                                 // 0 to 1, the y side under ResetVertex order, as long as j's
-                                // height. Once vetoed, TorF stays false for the rest of this i.
+                                // height. A veto skips only this j.
                                 dim1 = (recRooms[floor][k].vertex[0] - recRooms[floor][k].vertex[1]).Length();
                                 if (Math.Abs(dim - dim1) < thresh)
                                 {
@@ -693,7 +695,11 @@ namespace SmartLayout
                             }
                         }
                         if (!TorF)
+                        {
+                            TorF = true;
+                            index++;
                             continue;
+                        }
                         X1 = Math.Min(set[i + 2], set[j + 2]);
                         Y2 = Math.Max(set[i + 3], set[j + 3]);
                         set[i + 2] = X1;
@@ -724,7 +730,11 @@ namespace SmartLayout
                             }
                         }
                         if (!TorF)
+                        {
+                            TorF = true;
+                            index++;
                             continue;
+                        }
                         X1 = Math.Min(set[i], set[j]);
                         Y2 = Math.Max(set[i + 1], set[j + 1]);
                         set[i] = X1;
