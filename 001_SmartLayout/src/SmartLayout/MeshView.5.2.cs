@@ -64,10 +64,10 @@ namespace SmartLayout
                 orv1 = new Vertex(walls[floor][ind].endPoints[1]);
                 // Limits start unbounded (0,1 minimum x/y, 2,3 maximum x/y) and each adjacent room
                 // narrows one side.
-                currLimits[0] = Double.MaxValue;
-                currLimits[1] = Double.MaxValue;
-                currLimits[2] = Double.MinValue;
-                currLimits[3] = Double.MinValue;
+                currLimits[0] = Double.MinValue;
+                currLimits[1] = Double.MinValue;
+                currLimits[2] = Double.MaxValue;
+                currLimits[3] = Double.MaxValue;
                 mwc = new List<Vector2d>();
                 for (i = 0; i < walls[floor][ind].roomIndices.Count; i++)
                 {
@@ -164,10 +164,10 @@ namespace SmartLayout
             {
                 if (mxy == 0)
                 {
-                    currmove = Math.Abs(releasePoint.x - lastMove.x);
+                    currmove = releasePoint.x - lastMove.x;
                 }
                 else {
-                    currmove = Math.Abs(releasePoint.y - lastMove.y);
+                    currmove = releasePoint.y - lastMove.y;
                 }
 
             }
@@ -175,11 +175,11 @@ namespace SmartLayout
             {
                 if (mxy == 0)
                 {
-                    currmove = Math.Abs(releasePoint.x - clickPoint.x);
+                    currmove = releasePoint.x - clickPoint.x;
                 }
                 else
                 {
-                    currmove = Math.Abs(releasePoint.y - clickPoint.y);
+                    currmove = releasePoint.y - clickPoint.y;
                 }
 
             }
@@ -199,6 +199,11 @@ namespace SmartLayout
                 {
                     normal = -1 * normal;
                 }
+                currmove *= Math.Sign(mxy == 0 ? normal.x : normal.y);
+            }
+            else
+            {
+                currmove = Math.Abs(currmove);
             }
             Console.WriteLine("{0} {1}", "Movedist", dist1);
             Console.WriteLine("{0} {1}", "Currmove", currmove);
