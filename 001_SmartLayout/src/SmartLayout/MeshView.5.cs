@@ -302,7 +302,7 @@ namespace SmartLayout
                 walls[mf][mw].cuboid.vertices[i].Coord += currmove * norma;
 
 
-            if (isOpt)
+            if (isOpt && !norma.IsNull())
             {
                 // Area swept by this step is wall length times step. Example: length 4, step 0.5
                 // gives 2; a 3 x 4 room with length 4 becomes 14, so width becomes 14 / 4 = 3.5
@@ -709,14 +709,14 @@ namespace SmartLayout
                         {
                             for (p2 = 0; p2 < recRooms[activeFloor].Count; p2++)
                             {
+                                recRooms[activeFloor][p2].wallIndices.Remove(j);
+
                                 for (q = 0; q < recRooms[activeFloor][p2].wallIndices.Count; q++)
                                 {
                                     index = recRooms[activeFloor][p2].wallIndices[q];
                                     if (index > j)
                                         recRooms[activeFloor][p2].wallIndices[q] -= 1;
                                 }
-
-                                recRooms[activeFloor][p2].wallIndices.Remove(j);
                             }
 
                             walls[activeFloor].RemoveAt(j);
@@ -751,6 +751,8 @@ namespace SmartLayout
                             walls[activeFloor][i].endPoints[1] = new Vertex(walls[activeFloor][j].endPoints[1]);
                         else if ((walls[activeFloor][i].endPoints[1].Coord - walls[activeFloor][j].endPoints[1].Coord).Length() < thresh)
                             walls[activeFloor][i].endPoints[1] = new Vertex(walls[activeFloor][j].endPoints[0]);
+                        else
+                            continue;
 
                         change = true;
                     }
