@@ -204,6 +204,11 @@ namespace SmartLayout
                             }
                         }
 
+                        if (rInd1 == -1)
+                        {
+                            continue;
+                        }
+
                         // Foyer, Hall and Stair rooms are joined by an open wall. Other rooms get
                         // a door.
                         if (recRooms[floor][i].name == "Foyer" ||
