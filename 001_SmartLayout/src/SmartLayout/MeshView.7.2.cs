@@ -299,7 +299,7 @@ namespace SmartLayout
                     {
                         walls[floor][ionc1_2].cuboid.planeVertices.RemoveAt(0);
                     }
-                    if (walls[floor][ionc1_2].cuboid.planeVertices.Count == 0)
+                    if (walls[floor][ionc1_2].cuboid.planeVertices.Count < 4)
                     {
                         walls[floor][ionc1_2].cuboid.planeVertices.Insert(0, new MyGeometry.Vertex(cuboid[cuboid.Count - 2]));
                         walls[floor][ionc1_2].cuboid.planeVertices.Insert(0, new MyGeometry.Vertex(cuboid[cuboid.Count - 1]));
