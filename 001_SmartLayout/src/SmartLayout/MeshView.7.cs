@@ -123,6 +123,8 @@ namespace SmartLayout
             jointVertices = new List<Pair<Vector3d, int>>();
             for (int i= 0; i < numFloor; i++)
             {
+                originalCuboids = new List<Cuboid>();
+                int wallCount = this.walls[i].Count;
                 for (int j = 0; j < walls[i].Count; j++)
                 {
                     if(walls[i][j].open)
@@ -146,7 +148,7 @@ namespace SmartLayout
                         j--;
                     }
                 }
-                for (int j = this.walls[i].Count; j < this.cuboids[i].Count; j++)
+                for (int j = wallCount; j < this.cuboids[i].Count; j++)
                     originalCuboids.Add(this.cuboids[i][j]);
 
                 cuboids[i] = new List<Cuboid>();
@@ -196,7 +198,7 @@ namespace SmartLayout
                     sideWallPlanes[f].Add(new Plane(vs, vs));
                     sideWallPlanes[f][sideWallPlanes[f].Count - 1].wallInd = k;
                 }
-                else if (walls[f][k].vertexType[1] == 3)
+                if (walls[f][k].vertexType[1] == 3)
                 {
                     //no vertex after [1]
                     //a single wall around
@@ -697,9 +699,9 @@ namespace SmartLayout
                         if (this.walls[floor][nt].vertexType[0] == 2)
                             this.walls[floor][nt].cuboid.planeVertices.RemoveAt(0);
 
-                        // An empty list gets both corners inserted; otherwise the first two
-                        // entries are overwritten.
-                        if (this.walls[floor][nt].cuboid.planeVertices.Count == 0)
+                        // Fewer than four vertices means that end is still empty, so both
+                        // corners are inserted; otherwise the first two entries are overwritten.
+                        if (this.walls[floor][nt].cuboid.planeVertices.Count < 4)
                         {
                             this.walls[floor][nt].cuboid.planeVertices.Insert(0, new Vertex(ps[ps.Count - 2]));
                             this.walls[floor][nt].cuboid.planeVertices.Insert(0, new Vertex(ps[ps.Count - 1]));
@@ -758,7 +760,7 @@ namespace SmartLayout
                             if (this.walls[floor][nt].vertexType[0] == 2)
                                 this.walls[floor][nt].cuboid.planeVertices.RemoveAt(0);
 
-                            if (this.walls[floor][nt].cuboid.planeVertices.Count == 0)
+                            if (this.walls[floor][nt].cuboid.planeVertices.Count < 4)
                             {
                                 this.walls[floor][nt].cuboid.planeVertices.Insert(0, new Vertex(p1.Coord + dist * this.walls[floor][nt].normal - dist * this.walls[floor][nt].direction));
                                 this.walls[floor][nt].cuboid.planeVertices.Insert(0, new Vertex(p1.Coord - dist * this.walls[floor][nt].normal + dist * this.walls[floor][nt].direction));
