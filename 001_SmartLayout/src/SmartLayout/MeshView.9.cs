@@ -26,6 +26,10 @@ namespace SmartLayout
         {
                         
             StreamWriter sw = new StreamWriter(filename);
+            System.Globalization.CultureInfo prevCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            try
+            {
 
             int i, j, k, cnt;
             
@@ -212,6 +216,11 @@ namespace SmartLayout
             }
             sw.WriteLine();
             sw.WriteLine("showpage");
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = prevCulture;
+            }
             sw.Close();
         }
 
