@@ -350,9 +350,9 @@ namespace SmartLayout
                 }
                 if (vert_ind != -1)
                 {
-                    // ul spans the x-range common to both rooms and the whole y-range of both. Its
-                    // corners keep the room order: 0 low x and low y, 1 low x and high y, 2 high x
-                    // and high y, 3 high x and low y.
+                    // ul spans the whole x-range and y-range of both rooms. Its corners keep the
+                    // room order: 0 high x and low y, 1 high x and high y, 2 low x and high y, 3
+                    // low x and low y.
                     ul = new List<Vector2d>();
                     ul.Add(new Vector2d(Math.Max(recRooms[floor][j].vertex[0].x, recRooms[floor][vert_ind].vertex[0].x), Math.Min(recRooms[floor][j].vertex[0].y, recRooms[floor][vert_ind].vertex[0].y)));
                     ul.Add(new Vector2d(ul[0].x, Math.Max(recRooms[floor][j].vertex[1].y, recRooms[floor][vert_ind].vertex[1].y)));
@@ -364,10 +364,10 @@ namespace SmartLayout
                     if (axis_type == 1)
                     {
                         // The cut runs horizontally. vert_ind receives a band from the bottom of
-                        // ul whose height is ul's height times oneratio, and j takes the rest
-                        // above it. For example, a height of 8 with oneratio 0.25 puts the cut 2
-                        // above the bottom.
-                        l1 = (ul[0] - ul[1]).Length() * oneratio;
+                        // ul whose height is ul's height times its own share, 1 - oneratio, and j
+                        // takes the rest above it. For example, a height of 8 with oneratio 0.25
+                        // puts the cut 6 above the bottom.
+                        l1 = (ul[0] - ul[1]).Length() * (1 - oneratio);
                         recRooms[floor][vert_ind].vertex = new List<Vector2d>();
                         recRooms[floor][vert_ind].vertex.Add(new Vector2d(ul[0]));
                         recRooms[floor][vert_ind].vertex.Add(new Vector2d(ul[0] + vertAxis * l1));
@@ -519,12 +519,12 @@ namespace SmartLayout
             for (i = 2; i < inds.Count; i++)
             {
                 ind = inds[i];
-                if (recRooms[floor][ind].conns.Count >= ret[1])
+                if (recRooms[floor][ind].conns.Count >= recRooms[floor][ret[1]].conns.Count)
                 {
                     ret[0] = ret[1];
                     ret[1] = ind;
                 }
-                else if (recRooms[floor][ind].conns.Count > ret[0])
+                else if (recRooms[floor][ind].conns.Count > recRooms[floor][ret[0]].conns.Count)
                     ret[0] = ind;
             }
             return ret;
@@ -635,9 +635,9 @@ namespace SmartLayout
                     dist = (ips[i] - v1).Length();
                     for (j = i - 1; j >= 0; j--)
                     {
-                        if (dist > (ips[j] - v1).Length())
+                        if (dist > (ret[j] - v1).Length())
                         {
-                            ret.Insert(j, ips[i]);
+                            ret.Insert(j + 1, ips[i]);
                             break;
                         }
                     }
