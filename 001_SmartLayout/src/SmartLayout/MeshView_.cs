@@ -264,6 +264,7 @@ namespace SmartLayout
                         else
                         {
                             incPoints.Add(pt1.Coord);
+                            Distinct(incPoints);
                             // Walls found at both ends of the edge are candidates for reuse. Any
                             // piece that matches one of them, in either direction and within
                             // thresh, is shared with room x instead of being built again.
@@ -390,8 +391,8 @@ namespace SmartLayout
 
             // Building the stairs
             int k = 0;
-            // sInd remains -1 if this floor has no room named "Stair". It is still passed to
-            // AdjustStair on every other floor.
+            // sInd remains -1 if this floor has no room named "Stair". No other floor is then
+            // aligned to it.
             for (; k < recRooms[floor].Count; k++)
             {
 
@@ -412,7 +413,7 @@ namespace SmartLayout
             // that floor is then re-optimized with the stair pinned.
             for (int i = 0; i < numFloor; i++)
             {
-                if (i != floor)
+                if (i != floor && sInd != -1)
                 {
                     for (int j = 0; j < recRooms[i].Count; j++)
                     {
