@@ -54,6 +54,10 @@ namespace MyGeometry
             index = cub.index;
             wallIndex = cub.wallIndex;
             doorIndex = cub.doorIndex;
+            kind = cub.kind;
+            leftThick = cub.leftThick;
+            rightThick = cub.rightThick;
+            InitialzePlanes();
         }
 
         //! General constructor
@@ -172,7 +176,7 @@ namespace MyGeometry
                 vertices.Add(new Vertex(0, 0, 0));
             SetBaseVertices();
             if (label == 1)
-                SetUpperVertices();
+                UpdateUpperVertices();
             else if (label == 2)
                 SetUpperVerticesDoor();
             
@@ -255,8 +259,7 @@ namespace MyGeometry
             double tempLeft = leftThick / 2.0;
             double tempRight = rightThick / 2.0;
             // leftRight 0 edits the two corners at endPoints[0], and any other value edits the
-            // corners at endPoints[1]. upDown only changes the along-direction signs at
-            // endPoints[1]; at endPoints[0] both values give the same result.
+            // corners at endPoints[1]. upDown flips the along-direction signs at either end.
             if (leftRight == 0)
             {
                 if (upDown == 0)
@@ -270,10 +273,10 @@ namespace MyGeometry
                 else if (upDown == 1)
                 {
                     vertices[0].Coord = endPoints[0].Coord - halfThick * normal;
-                    vertices[0].Coord += direction * tempLeft;
+                    vertices[0].Coord -= direction * tempLeft;
 
                     vertices[1].Coord = endPoints[0].Coord + halfThick * normal;
-                    vertices[1].Coord -= direction * tempLeft;
+                    vertices[1].Coord += direction * tempLeft;
                 }
             }
             else
@@ -371,19 +374,20 @@ namespace MyGeometry
         {
             thickness = newThickness;
             // kind 0 keeps its endpoints. Every other kind recentres each endpoint on the midpoint
-            // of the matching base-plane edge.
+            // of the matching base-plane edge, taken back by that end's extension.
             if (kind != 0)
             {
-                endPoints[0].Coord = (planes[0].vertices[0].Coord - normal * (newThickness - thickness) / 2.0 + planes[0].vertices[1].Coord + normal * (newThickness - thickness) / 2.0) / 2.0;
-                endPoints[1].Coord = (planes[0].vertices[2].Coord + normal * (newThickness - thickness) / 2.0 + planes[0].vertices[3].Coord - normal * (newThickness - thickness) / 2.0) / 2.0;
+                endPoints[0].Coord = (planes[0].vertices[0].Coord - normal * (newThickness - thickness) / 2.0 + planes[0].vertices[1].Coord + normal * (newThickness - thickness) / 2.0) / 2.0 + direction * (this.leftThick / 2.0);
+                endPoints[1].Coord = (planes[0].vertices[2].Coord + normal * (newThickness - thickness) / 2.0 + planes[0].vertices[3].Coord - normal * (newThickness - thickness) / 2.0) / 2.0 - direction * (this.rightThick / 2.0);
             }
             this.leftThick = leftThick;
             this.rightThick = rightThick;
             SetBaseVertices();
             if (label == 1)
-                SetUpperVertices();
+                UpdateUpperVertices();
             else if (label == 2)
                 SetUpperVerticesDoor();
+            UpdateCurrVertices(mat);
             for (int i = 0; i < planes.Count; i++)
                 planes[i].UpdateVertexRelatedInfo();
         }
@@ -400,9 +404,10 @@ namespace MyGeometry
             endPoints[1].Coord += coeff * direction;
             SetBaseVertices();
             if (label == 1)
-                SetUpperVertices();
+                UpdateUpperVertices();
             else if (label == 2)
                 SetUpperVerticesDoor();
+            UpdateCurrVertices(mat);
             for (int i = 0; i < planes.Count; i++)
                 planes[i].UpdateVertexRelatedInfo();
         }
