@@ -265,9 +265,10 @@ namespace MyGeometry
 				faces[indexFace].vertices[vi].vertexCoord += liftDist * direction;
 				faces[indexFace].currVertices[vi].vertexCoord += liftDist * localDirection;
 			}
-			// Only this face's centre, normal, matrix and axes are refreshed, even though
-			// neighbouring faces share the moved vertices.
-			faces [indexFace].updateVertices2 ();
+			// Every face's centre, normal, matrix and axes are refreshed, since neighbouring faces
+			// share the moved vertices.
+			for (int fi = 0; fi < faces.Count; fi++)
+				faces [fi].updateVertices2 ();
 		} 
 
 		public void computeCentroid(){
