@@ -193,7 +193,7 @@ namespace MyGeometry
             for (int i = 0; i < pnts.Count; i++)
             { 
                 vertices[i]=pnts[i];
-                currVertices[i] = currPnts[i];
+                currVertices[i] = new Vertex(currPnts[i]);
             }
             UpdateVertexRelatedInfo();
         }
