@@ -48,10 +48,10 @@ namespace MyGeometry
         }
         public void UpdateVertex()
         {
-            vertex[0] = new Vector2d(center.x + length / 2.0, center.y - width / 2.0);
-            vertex[1] = new Vector2d(center.x + length / 2.0, center.y + width / 2.0);
-            vertex[2] = new Vector2d(center.x - length / 2.0, center.y + width / 2.0);
-            vertex[3] = new Vector2d(center.x - length / 2.0, center.y - width / 2.0);
+            vertex[0] = new Vector2d(center.x + width / 2.0, center.y - length / 2.0);
+            vertex[1] = new Vector2d(center.x + width / 2.0, center.y + length / 2.0);
+            vertex[2] = new Vector2d(center.x - width / 2.0, center.y + length / 2.0);
+            vertex[3] = new Vector2d(center.x - width / 2.0, center.y - length / 2.0);
         }
         public Room(Room room)
         {
