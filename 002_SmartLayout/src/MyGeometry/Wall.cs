@@ -101,6 +101,8 @@ namespace MyGeometry
         {
             endPoints.Add(pnt1);
             endPoints.Add(pnt2);
+            GetNormal();
+            roomIndices = new List<int>();
             // The cuboid's label is always 1 (wall) here, whatever label is stored on the Wall
             // itself.
             cuboid = new Cuboid(kind, 1, index, pnt1, pnt2, thickness, height, elevation, direction,normal, mat);
