@@ -115,7 +115,7 @@ namespace SmartLayout
                         {// round inconsistent, need to round vertex j[2],[3]
                             recRooms[floor][j].vertex[2] = new MyGeometry.Vector2d(recRooms[floor][i].vertex[kk].x, recRooms[floor][j].vertex[2].y);
                             recRooms[floor][j].vertex[3] = new MyGeometry.Vector2d(recRooms[floor][i].vertex[kk].x, recRooms[floor][j].vertex[3].y);
-                            recRooms[floor][j].width += d;
+                            recRooms[floor][j].width -= d;
                             recRooms[floor][j].center = recRooms[floor][j].center + d / 2 * rj;
                         }
                     }
@@ -131,7 +131,7 @@ namespace SmartLayout
                             recRooms[floor][j].vertex[0] = new MyGeometry.Vector2d(recRooms[floor][j].vertex[0].x, recRooms[floor][i].vertex[kk].y);
                             recRooms[floor][j].vertex[3] = new MyGeometry.Vector2d(recRooms[floor][j].vertex[3].x, recRooms[floor][i].vertex[kk].y);
 
-                            recRooms[floor][j].length += d;
+                            recRooms[floor][j].length -= d;
                             recRooms[floor][j].center = recRooms[floor][j].center + d / 2 * up;
                         }
                         d = recRooms[floor][i].vertex[kk].y;
@@ -475,14 +475,11 @@ namespace SmartLayout
                 {
                     for (j = 0; j < recRooms[floor][i].vertex.Count; j++)
                     {
-                        // A corner's y is only gathered when its x was already known, so some y
-                        // lines can be skipped; the grid is built from whatever lines are
-                        // gathered.
                         if (!Contain(xx, recRooms[floor][i].vertex[j].x))
                         {
                             xx.Add(recRooms[floor][i].vertex[j].x);
                         }
-                        else if (!Contain(yy, recRooms[floor][i].vertex[j].y))
+                        if (!Contain(yy, recRooms[floor][i].vertex[j].y))
                         {
                             yy.Add(recRooms[floor][i].vertex[j].y);
                         }
@@ -499,7 +496,7 @@ namespace SmartLayout
                         {
                             xx.Add(recRooms[floor][i].vertices[j].Coord.x);
                         }
-                        else if (!Contain(yy, recRooms[floor][i].vertices[j].Coord.y))
+                        if (!Contain(yy, recRooms[floor][i].vertices[j].Coord.y))
                         {
                             yy.Add(recRooms[floor][i].vertices[j].Coord.y);
                         }
@@ -669,7 +666,8 @@ namespace SmartLayout
                             else dd1 = x0 - ii.x;
                             recRooms[floor][n].vertex[ind1s[1]] += dd1 * new MyGeometry.Vector2d(1, 0);
                             recRooms[floor][n].vertex[ind1s[3]] += dd1 * new MyGeometry.Vector2d(1, 0);
-                            recRooms[floor][n].width += dd1;
+                            recRooms[floor][n].width -= Math.Abs(dd1);
+                            recRooms[floor][n].center = recRooms[floor][n].center + dd1 / 2 * new MyGeometry.Vector2d(1, 0);
                         }
                         else
                         {
@@ -679,7 +677,8 @@ namespace SmartLayout
                             recRooms[floor][n].vertex[ind1s[1]] += dd1 * new MyGeometry.Vector2d(0, 1);
                             recRooms[floor][n].vertex[ind1s[3]] += dd1 * new MyGeometry.Vector2d(0, 1);
 
-                            recRooms[floor][n].length += dd1;
+                            recRooms[floor][n].length -= Math.Abs(dd1);
+                            recRooms[floor][n].center = recRooms[floor][n].center + dd1 / 2 * new MyGeometry.Vector2d(0, 1);
                         }
                         break;
 
@@ -747,7 +746,7 @@ namespace SmartLayout
                             ind = ind + 1;
                         }
                         else
-                            continue;
+                            flag = true;
                     }
                     else if ((Math.Abs(set[i + 2] - set[j + 2]) < thresh) && (Math.Abs(set[i + 3] - set[j + 3]) < thresh) && ((Math.Abs(set[i + 1] - set[j]) < thresh) || (Math.Abs(set[i] - set[j + 1]) < thresh)))
                     {
@@ -776,7 +775,7 @@ namespace SmartLayout
                             ind = ind + 1;
                         }
                         else
-                            continue;
+                            flag = true;
                     }
                     ind1++;
                 }
