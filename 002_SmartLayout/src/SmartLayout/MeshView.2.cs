@@ -240,7 +240,7 @@ namespace SmartLayout
 
         private unsafe void DrawSmoothShaded()
         {
-            Gl.glShadeModel(Gl.GL_FLAT);
+            Gl.glShadeModel(Gl.GL_SMOOTH);
             Gl.glPolygonMode(Gl.GL_FRONT_AND_BACK, Gl.GL_FILL);
             Gl.glEnable(Gl.GL_LIGHTING);
             Gl.glEnable(Gl.GL_NORMALIZE);
@@ -988,9 +988,8 @@ namespace SmartLayout
                         depth = sideplane.depth;
                         wid[0] = i;
                         wid[1] = j;
-                        // The break leaves only this floor's loop, so a later floor can still
+                        // Every wall is tested, so a later wall on any floor can still
                         // replace the hit with a nearer plane.
-                        break;
                     }
                 }
             }
