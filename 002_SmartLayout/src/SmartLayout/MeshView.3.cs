@@ -91,7 +91,7 @@ namespace SmartLayout
                 }
 
                 //they should have perpendicular or near-perpendicular direction
-                if (walls[floor][b].direction.Dot(walls[floor][ind].direction) < thresh)
+                if (Math.Abs(walls[floor][b].direction.Dot(walls[floor][ind].direction)) < thresh)
                 {
                     //First type: both end should connect with another wall       
                     if (get0 == false)
@@ -608,9 +608,9 @@ namespace SmartLayout
                 }
             }
           
-            // If nothing was hit, inds stays {0,0,0} and is still added, so it points at cast 0 of
-            // wall 0 on floor 0.
-            if (i != -1)
+            // If nothing was hit, inds stays {0,0,0} and minz stays at Double.MaxValue, so nothing
+            // is added.
+            if (i != -1 && minz < Double.MaxValue)
                 pickCasts.Add(inds);
         }
 
