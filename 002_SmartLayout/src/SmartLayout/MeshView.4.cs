@@ -351,9 +351,10 @@ namespace SmartLayout
                         walls[floorind][wallind].slabType[k]--;
                         break;
                     }
-                // Only casts is shortened here. Picks after this one on the same wall are shifted
+                // casts and castType are shortened here. Picks after this one on the same wall are shifted
                 // so they keep naming the same panel.
                 walls[floorind][wallind].casts.RemoveAt(castind);
+                walls[floorind][wallind].castType.RemoveAt(castind);
                     for (k = i+1; k < pickCasts.Count; k++)
                     {
                         if (wallind == pickCasts[k][1])
@@ -427,6 +428,7 @@ namespace SmartLayout
                     if (Math.Abs(lengths[i] - blocks[k]) < thresh)
                     {
                         walls[floorind][wallind].slabType[k]++;
+                        walls[floorind][wallind].castType.Add(k);
                         break;
                     }
             }
@@ -506,6 +508,7 @@ namespace SmartLayout
                     points.Add(new Vertex(cor2));
                     points.Add(new Vertex(cor2.Coord.x, cor2.Coord.y, cor2.Coord.z + slabHeight));
                     cor3 = new Vertex(sideWallPlanes[floor][i].vertices[1]);
+                    cor3.Coord.z += j * slabHeight;
                     points.Add(new Vertex(cor3.Coord.x, cor3.Coord.y, cor3.Coord.z + slabHeight));
                     points.Add(cor3);
                     // Each side-wall row spans the side plane's two base vertices and is lifted by
