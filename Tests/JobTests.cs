@@ -237,16 +237,33 @@ namespace SmartLayout.Tests
             // "move a wall" in 3D is Selection: a click picks the piece under the mouse
             Ui.Click(form, "moveWall");
             Assert.Equal(MeshView.EnumOperationMode.Selection, view.CurrentMode);
-            int k = Walls[0].FindIndex(w => w.casts.Count > 2);
-            Plane cast = Walls[0][k].casts[1];
-            Vector3d middle = new Vector3d();
-            foreach (Vertex v in cast.vertices)
-                middle += v.Coord / cast.vertices.Count;
-            System.Drawing.Point at = Ui.ScreenOf(view, middle);
+            // the piece nearest the eye with its middle in view: nothing lies in front of it
+            view.ObtainGLProjector();
+            OpenGLProjector projector = (OpenGLProjector)Ui.Field(view, "glProjector");
+            int k = -1, c = -1;
+            double nearest = double.MaxValue;
+            System.Drawing.Point at = System.Drawing.Point.Empty;
+            for (int i = 0; i < Walls[0].Count; i++)
+                for (int j = 0; j < Walls[0][i].casts.Count; j++)
+                {
+                    Plane cast = Walls[0][i].casts[j];
+                    Vector3d middle = new Vector3d();
+                    foreach (Vertex v in cast.vertices)
+                        middle += v.Coord / cast.vertices.Count;
+                    System.Drawing.Point p = Ui.ScreenOf(view, middle);
+                    double depth = cast.vertices.Average(v => projector.Project(v.Coord).z);
+                    if (view.ClientRectangle.Contains(p) && depth < nearest)
+                    {
+                        nearest = depth;
+                        k = i;
+                        c = j;
+                        at = p;
+                    }
+                }
             Ui.Mouse(view, "OnMouseDown", MouseButtons.Left, at);
             Ui.Mouse(view, "OnMouseUp", MouseButtons.Left, at);
             int[] picked = ((List<int[]>)Ui.Field(view, "pickCasts")).Single();
-            Assert.Equal(new[] { 0, k, 1 }, picked);
+            Assert.Equal(new[] { 0, k, c }, picked);
         }
 }
 }

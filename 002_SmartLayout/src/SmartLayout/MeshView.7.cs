@@ -405,9 +405,9 @@ namespace SmartLayout
 
                 if (j != -1)
                 {
-                    // Bounding rectangle of t and j, built assuming vertex 0 is bottom-left, 1
-                    // top-left, 2 top-right, 3 bottom-right: x from the left edges' max and right
-                    // edges' min, y from the bottom min and top max.
+                    // Bounding rectangle of t and j, in the Room constructor's order: vertex 0 is
+                    // bottom-right, 1 top-right, 2 top-left, 3 bottom-left. x from the right edges'
+                    // max and left edges' min, y from the bottom min and top max.
                     vertex = new List<Vector2d>();
                     vertex.Add(new Vector2d(Math.Max(recRooms[floor][t].vertex[0].x, recRooms[floor][j].vertex[0].x),
                         Math.Min(recRooms[floor][t].vertex[0].y, recRooms[floor][j].vertex[0].y)));
@@ -422,9 +422,9 @@ namespace SmartLayout
 
                     if (op == 1)
                     {
-                        // op 1: split by height. j takes the lower strip of height len1 (t's
-                        // share), t the upper rest. With f1 = 0.25 and height 8, len1 = 2.
-                        len1 = (vertex[0] - vertex[1]).Length() * f1;
+                        // op 1: split by height. j takes the lower strip of height len1 (j's
+                        // share), t the upper rest. With f1 = 0.25 and height 8, len1 = 6.
+                        len1 = (vertex[0] - vertex[1]).Length() * (1 - f1);
 
                         recRooms[floor][j].vertex = new List<Vector2d>();
                         recRooms[floor][j].vertex.Add(new Vector2d(vertex[0]));
@@ -584,14 +584,13 @@ namespace SmartLayout
             {
                 ind = inds[i];
 
-                // This compares a connection count with keys[1], a room index, not with that
-                // room's count.
-                if (recRooms[floor][ind].conns.Count >= keys[1])
+                // This compares a connection count with the connection count of the room keys[1].
+                if (recRooms[floor][ind].conns.Count >= recRooms[floor][keys[1]].conns.Count)
                 {
                     keys[0] = keys[1];
                     keys[1] = ind;
                 }
-                else if (recRooms[floor][ind].conns.Count > keys[0])
+                else if (recRooms[floor][ind].conns.Count > recRooms[floor][keys[0]].conns.Count)
                     keys[0] = ind;
             }
             return keys;
@@ -704,16 +703,15 @@ namespace SmartLayout
             {
                 ret.Add(ps[0]);
 
-                // Insertion into ret by distance from v1. The index j comes from ps, not ret, so
-                // the order matches ps only while the two lists line up.
+                // Insertion into ret by distance from v1, nearest first.
                 for (i = 1; i < ps.Count; i++)
                 {
                     len1 = (ps[i] - v1).Length();
                     for (j = i - 1; j >= 0; j--)
                     {
-                        if (len1 > (ps[j] - v1).Length())
+                        if (len1 > (ret[j] - v1).Length())
                         {
-                            ret.Insert(j, ps[i]);
+                            ret.Insert(j + 1, ps[i]);
                             break;
                         }
                     }
