@@ -183,9 +183,8 @@ namespace SmartLayout
                     list_Constraints[list_Constraints.Count - 1][k] = value;
                     list_Types.Add(1);
                 }
-                // When tag is set, the stair is held in place by one-sided rows: x <= x0 + thre, y
-                // >= y0 - thre, length <= l0 + thre, width >= w0 - thre. The other side of each of
-                // these four is left free.
+                // When tag is set, the stair is held in place: each of x, y, length and width stays
+                // within thre of its start value, with one row for each side.
                 if (tag)
                 {
                     list_Constraints.Add(new double[k + 1]);
@@ -208,6 +207,26 @@ namespace SmartLayout
                     list_Constraints[(int)value][stairInd * 4 + 3] = 1;
                     list_Constraints[(int)value][k] = initialv[stairInd * 4 + 3] - thre;
                     list_Types.Add(1);
+                    list_Constraints.Add(new double[k + 1]);
+                    value = list_Constraints.Count - 1;
+                    list_Constraints[(int)value][stairInd * 4] = 1;
+                    list_Constraints[(int)value][k] = initialv[stairInd * 4] - thre;
+                    list_Types.Add(1);
+                    list_Constraints.Add(new double[k + 1]);
+                    value = list_Constraints.Count - 1;
+                    list_Constraints[(int)value][stairInd * 4 + 1] = 1;
+                    list_Constraints[(int)value][k] = initialv[stairInd * 4 + 1] + thre;
+                    list_Types.Add(-1);
+                    list_Constraints.Add(new double[k + 1]);
+                    value = list_Constraints.Count - 1;
+                    list_Constraints[(int)value][stairInd * 4 + 2] = 1;
+                    list_Constraints[(int)value][k] = initialv[stairInd * 4 + 2] - thre;
+                    list_Types.Add(1);
+                    list_Constraints.Add(new double[k + 1]);
+                    value = list_Constraints.Count - 1;
+                    list_Constraints[(int)value][stairInd * 4 + 3] = 1;
+                    list_Constraints[(int)value][k] = initialv[stairInd * 4 + 3] + thre;
+                    list_Types.Add(-1);
                 }
 
                 arrayui_Types = list_Types.ToArray();
@@ -687,7 +706,7 @@ namespace SmartLayout
                                 if (i >= bounds[floor].Count() / 2 && bdInds[i - (bounds[floor].Count() / 2)].IndexOf(k) != -1)
                                 {
                                     recRooms[floor][k].center.x -= value/2;
-                                    recRooms[floor][k].width -= value;
+                                    recRooms[floor][k].width += value;
                                 }
                                 else
                                     recRooms[floor][k].center.x -= value;
@@ -723,7 +742,7 @@ namespace SmartLayout
                                 {
 
                                     recRooms[floor][k].center.y -= value/2;
-                                    recRooms[floor][k].length -= value;
+                                    recRooms[floor][k].length += value;
                                 }
                                 else
                                     recRooms[floor][k].center.y -= value;
@@ -755,7 +774,7 @@ namespace SmartLayout
                         {
                             value = recRooms[floor][other].vertex[0].y - recRooms[floor][k].vertex[1].y;
                             // The room with the larger shortfall below its target area (area minus
-                            // current size) grows over the gap. Otherwise the neighbour shrinks so
+                            // current size) grows over the gap. Otherwise the neighbour grows so
                             // it begins where this room ends.
                             if (recRooms[floor][k].area - recRooms[floor][k].length * recRooms[floor][k].width > recRooms[floor][other].area - recRooms[floor][other].length * recRooms[floor][other].width)
                             {                                
@@ -771,7 +790,7 @@ namespace SmartLayout
                             else
                             {
                                 recRooms[floor][other].center.y -= 0.5 * value;
-                                recRooms[floor][other].length -= value;
+                                recRooms[floor][other].length += value;
                                 recRooms[floor][other].vertex[0] = new Vector2d(recRooms[floor][other].vertex[0].x, recRooms[floor][k].vertex[1].y);
                                 recRooms[floor][other].vertex[3] = new Vector2d(recRooms[floor][other].vertex[3].x, recRooms[floor][k].vertex[1].y);
                             }
@@ -794,7 +813,7 @@ namespace SmartLayout
                             else
                             {
                                 recRooms[floor][other].center.x -= 0.5 * value;
-                                recRooms[floor][other].width -= value;
+                                recRooms[floor][other].width += value;
                                 recRooms[floor][other].vertex[2] = new Vector2d(recRooms[floor][k].vertex[0].x, recRooms[floor][other].vertex[2].y);
                                 recRooms[floor][other].vertex[3] = new Vector2d(recRooms[floor][k].vertex[0].x, recRooms[floor][other].vertex[3].y);                                
                             }
