@@ -580,6 +580,16 @@ namespace SmartLayout
                     hlCuboid[0] = -1;
                     hlCuboid[1] = -1;
                     break;
+
+                case EnumOperationMode.Sketching:
+                    if (isMouseDown && e.Button == MouseButtons.Left && screenStrokePoints != null)
+                    {
+                        screenStrokePoints.Add(currMousePosition);
+                        prevMousePosition.x = currMousePosition.x;
+                        prevMousePosition.y = currMousePosition.y;
+                        this.Refresh();
+                    }
+                    break;
                 
 
             }
@@ -1006,7 +1016,7 @@ namespace SmartLayout
 
         public void GetFrontsFromStroke()
         {
-            if (screenStrokePoints.Count < 1)
+            if (screenStrokePoints.Count < 2)
                 return;
             ObtainGLProjector();
 
