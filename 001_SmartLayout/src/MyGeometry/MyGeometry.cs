@@ -308,11 +308,12 @@ namespace MyGeometry
             for (int s = 0; s < faces[indexFace].verticesNum; s++)
             {
                 // Only this face's vertices move, but Vertex3 objects shared with neighbouring
-                // faces move too; only this face's derived data is refreshed.
+                // faces move too, so every face's derived data is refreshed.
                 faces[indexFace].vertices[s].vertexCoord +=liftDist * direction;
                 faces[indexFace].currVertices[s].vertexCoord +=liftDist * localDirection;   
             }
-            faces[indexFace].updateVertices2();
+            for (int f = 0; f < faces.Count; f++)
+                faces[f].updateVertices2();
         }
 
         public void computeCentroid()
