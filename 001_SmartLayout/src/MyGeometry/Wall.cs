@@ -75,13 +75,14 @@ namespace MyGeometry
         }
 
         /// <summary>
-        /// normal is still unset here, so the cuboid receives its default value; the label 1 passed
-        /// to the cuboid makes it wall-shaped regardless of the label argument.
+        /// The label 1 passed to the cuboid makes it wall-shaped regardless of the label argument.
         /// </summary>
         public Wall(Vertex pnt1, Vertex pnt2,int tag,int kind,int index, int label, double thickness, double height, double elevation,Vector3d direction, Matrix4d mat)
         {
             this.endPoints.Add(pnt1);
             this.endPoints.Add(pnt2);
+            GetNormal();
+            roomIndices = new List<int>();
             cuboid = new Cuboid(kind,1, index, pnt1, pnt2, thickness, height,elevation, direction,normal,mat);
             this.label = label;
             this.tag = tag;
