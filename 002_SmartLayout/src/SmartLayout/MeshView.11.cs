@@ -288,10 +288,10 @@ namespace SmartLayout
                         if (walls[floor][idx].vertexType[0] == 2)
                             walls[floor][idx].cuboid.planeVertices.RemoveAt(0);
                         
-                        // An empty list means the neighbour has no corners yet, so the two are
-                        // inserted. Otherwise its first two entries are replaced in place, keeping
-                        // any end corners it already holds.
-                        if (walls[floor][idx].cuboid.planeVertices.Count == 0)
+                        // Fewer than four vertices means this end of the neighbour has no corners
+                        // yet, so the two are inserted. Otherwise its first two entries are
+                        // replaced in place, keeping any end corners it already holds.
+                        if (walls[floor][idx].cuboid.planeVertices.Count < 4)
                         {
                             walls[floor][idx].cuboid.planeVertices.Insert(0, new Vertex(vertices[vertices.Count - 2]));
                             walls[floor][idx].cuboid.planeVertices.Insert(0, new Vertex(vertices[vertices.Count - 1]));
@@ -359,7 +359,7 @@ namespace SmartLayout
 
                             // Same empty-versus-replace rule as the single-neighbour case, now
                             // using the neighbour's own frame at p1.
-                            if (walls[floor][idx1].cuboid.planeVertices.Count == 0)
+                            if (walls[floor][idx1].cuboid.planeVertices.Count < 4)
                             {
                                 walls[floor][idx1].cuboid.planeVertices.Insert(0, new Vertex(p1.Coord + dist * walls[floor][idx1].normal - dist * walls[floor][idx1].direction));
                                 walls[floor][idx1].cuboid.planeVertices.Insert(0, new Vertex(p1.Coord - dist * walls[floor][idx1].normal + dist * walls[floor][idx1].direction));
