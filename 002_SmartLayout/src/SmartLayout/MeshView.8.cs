@@ -283,12 +283,12 @@ namespace SmartLayout
 
                             walls[floor][count].type = type;
 
+                            walls[floor][count].direction = direct;
+                            walls[floor][count].normal = normal;
                             walls[floor][count].cuboid = new Cuboid(1, count, v0, nv, list, wallThickness, wallHeight, wallElevation, walls[floor][count].direction, walls[floor][count].normal, T);
 
                             cuboids[floor].Add(walls[floor][count].cuboid);
 
-                            walls[floor][count].direction = direct;
-                            walls[floor][count].normal = normal;
                             walls[floor][count].cuboidIndex = cuboids[floor].Count - 1;
 
                             v0 = new Vertex(nv);
@@ -425,7 +425,7 @@ namespace SmartLayout
 
                 for (i = 0; i < numFloor; i++)
                 {
-                    if (i == floor) continue;
+                    if (i == floor || k == -1) continue;
 
                     // search stair room of the floor
                     for (int j = 0; j < recRooms[i].Count; j++)
