@@ -482,11 +482,10 @@ namespace SmartLayout
                     break;
                 }
             }
-            if (nodeIndex == -1) return;
+            // A segment that is a single leaf face has no children and is not split.
+            if (nodeIndex == -1 || treeNodes[nodeIndex].child1 == null) return;
 
             int[][] segs = new int[2][];
-            // The tree node is assumed to have two children. A segment that is a single leaf face
-            // has none, and reading child1.index would throw.
             SplitNode(nodeIndex, out segs[0], out segs[1]);
 
             int index1 = treeNodes[nodeIndex].child1.index;
@@ -587,8 +586,8 @@ namespace SmartLayout
         }
         /// <summary>
         /// Merges every segment touched by any given face into one segment appended at the end.
-        /// Untouched segments keep their order but may shift to lower indices. mapSegmentNode is
-        /// not updated here.
+        /// Untouched segments keep their order but may shift to lower indices, and mapSegmentNode
+        /// follows them; the merged segment takes the node of the first one merged.
         /// </summary>
         public void MergeSegments2(List<int> faceIndexes)
         {
@@ -621,14 +620,21 @@ namespace SmartLayout
                 seg_newfaces.AddRange(temppart);
             }
             List<int[]> newsegment = new List<int[]>();
+            Dictionary<int, int> newMap = new Dictionary<int, int>();
+            int firstNode = -1;
             for (int i = 0; i < currnetSegNum; ++i)
             {
                 if (!seg_mark[i])
                 {
+                    newMap.Add(newsegment.Count, mapSegmentNode[i]);
                     newsegment.Add(segmentation[i]);
                 }
+                else if (firstNode == -1)
+                    firstNode = mapSegmentNode[i];
             }
+            newMap.Add(newsegment.Count, firstNode);
             newsegment.Add(seg_newfaces.ToArray());
+            mapSegmentNode = newMap;
 
             segmentation = newsegment.ToArray();
         }
