@@ -9,6 +9,7 @@ namespace SmartLayout
     using Emgu.CV.Structure;
     using Emgu.CV;
     using System.Collections.Generic;
+    using System.Globalization;
     using Emgu.CV.ML;
     using Color = System.Drawing.Color;
     using Size = System.Drawing.Size;
@@ -806,9 +807,9 @@ namespace SmartLayout
                     all_vertex[i] = all_vertex[i] * 100;
 
                     output.Write("v ");
-                    output.Write(all_vertex[i].x.ToString() + " ");
-                    output.Write(all_vertex[i].y.ToString() + " ");
-                    output.Write(all_vertex[i].z.ToString() + " ");
+                    output.Write(all_vertex[i].x.ToString(CultureInfo.InvariantCulture) + " ");
+                    output.Write(all_vertex[i].y.ToString(CultureInfo.InvariantCulture) + " ");
+                    output.Write(all_vertex[i].z.ToString(CultureInfo.InvariantCulture) + " ");
                     output.WriteLine();
                 }
 
@@ -905,9 +906,9 @@ namespace SmartLayout
 
                     all_vertex[i] = all_vertex[i] * 100;
                     output.Write("v ");
-                    output.Write(all_vertex[i].x.ToString() + " ");
-                    output.Write(all_vertex[i].y.ToString() + " ");
-                    output.Write(all_vertex[i].z.ToString() + " ");
+                    output.Write(all_vertex[i].x.ToString(CultureInfo.InvariantCulture) + " ");
+                    output.Write(all_vertex[i].y.ToString(CultureInfo.InvariantCulture) + " ");
+                    output.Write(all_vertex[i].z.ToString(CultureInfo.InvariantCulture) + " ");
                     output.WriteLine();
                 }
 
@@ -967,8 +968,8 @@ namespace SmartLayout
 
                     beforepoint *= 200;
                     beforepoint += alignment;
-                    output.Write(beforepoint.x.ToString() + " ");
-                    output.Write(beforepoint.y.ToString() + " ");
+                    output.Write(beforepoint.x.ToString(CultureInfo.InvariantCulture) + " ");
+                    output.Write(beforepoint.y.ToString(CultureInfo.InvariantCulture) + " ");
 
                     output.WriteLine("moveto ");
 
@@ -978,8 +979,8 @@ namespace SmartLayout
 
                         beforepoint *= 200;
                         beforepoint += alignment;
-                        output.Write(beforepoint.x.ToString() + " ");
-                        output.Write(beforepoint.y.ToString() + " ");
+                        output.Write(beforepoint.x.ToString(CultureInfo.InvariantCulture) + " ");
+                        output.Write(beforepoint.y.ToString(CultureInfo.InvariantCulture) + " ");
                         output.WriteLine("lineto ");
                     }
 
@@ -1048,8 +1049,8 @@ namespace SmartLayout
                     // point is reassigned here but replaced before it is used. Only the label
                     // position computed later is drawn.
                     point = recRooms[floorCt][i].vertex[1];
-                    output.Write(beforepoint.x.ToString() + " ");
-                    output.Write(beforepoint.y.ToString() + " ");
+                    output.Write(beforepoint.x.ToString(CultureInfo.InvariantCulture) + " ");
+                    output.Write(beforepoint.y.ToString(CultureInfo.InvariantCulture) + " ");
                     output.WriteLine("moveto ");
 
                     for (j = 1; j < recRooms[floorCt][i].vertex.Count; j++)
@@ -1058,8 +1059,8 @@ namespace SmartLayout
                         beforepoint *= 200;
                         beforepoint += alignment;
                         point = recRooms[floorCt][i].vertex[(j + 1) % recRooms[floorCt][i].vertex.Count];
-                        output.Write(beforepoint.x.ToString() + " ");
-                        output.Write(beforepoint.y.ToString() + " ");
+                        output.Write(beforepoint.x.ToString(CultureInfo.InvariantCulture) + " ");
+                        output.Write(beforepoint.y.ToString(CultureInfo.InvariantCulture) + " ");
                         output.WriteLine("lineto ");
                     }
 
