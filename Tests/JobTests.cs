@@ -237,6 +237,10 @@ namespace SmartLayout.Tests
             // "move a wall" in 3D is Selection: a click picks the piece under the mouse
             Ui.Click(form, "moveWall");
             Assert.Equal(MeshView.EnumOperationMode.Selection, view.CurrentMode);
+            // a click beside the building picks nothing
+            Ui.Mouse(view, "OnMouseDown", MouseButtons.Left, new System.Drawing.Point(2, 2));
+            Ui.Mouse(view, "OnMouseUp", MouseButtons.Left, new System.Drawing.Point(2, 2));
+            Assert.Empty((List<int[]>)Ui.Field(view, "pickCasts"));
             // the piece nearest the eye with its middle in view: nothing lies in front of it
             view.ObtainGLProjector();
             OpenGLProjector projector = (OpenGLProjector)Ui.Field(view, "glProjector");
