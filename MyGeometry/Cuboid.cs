@@ -57,7 +57,7 @@ namespace MyGeometry
             kind = cub.kind;
             leftThick = cub.leftThick;
             rightThick = cub.rightThick;
-            InitialzePlanes();
+            InitializePlanes();
         }
 
         //! General constructor
@@ -120,9 +120,9 @@ namespace MyGeometry
                 temp = (mat * new Vector4d(this.vertices[i].Coord, 1)).ToVector3d();
                 currVertices.Add(new Vertex(temp));
             }
-            // Planes are built last because InitialzePlanes indexes currVertices with the same
+            // Planes are built last because InitializePlanes indexes currVertices with the same
             // indices as vertices, so both lists must already be filled.
-            InitialzePlanes();
+            InitializePlanes();
         }
 
         //2015/7/20
@@ -142,7 +142,7 @@ namespace MyGeometry
             currVertices = new List<Vertex>();
             for (int i = 0; i < vertices.Count; i++)
                 currVertices.Add(new Vertex(vertices[i]));
-            InitialzePlanes();
+            InitializePlanes();
         }
 
         //! Diffrent kind of constructor
@@ -186,7 +186,7 @@ namespace MyGeometry
                 temp = (mat * new Vector4d(vertices[i].Coord, 1)).ToVector3d();
                 currVertices.Add(new Vertex(temp));
             }
-            InitialzePlanes();
+            InitializePlanes();
             
         }
         //! Set the base vertices for each wall
@@ -303,7 +303,7 @@ namespace MyGeometry
         /*! We save the planes in a vector in a form of list of coordinates in a clockwise or counter-clockwise manner.
         It has the original position (vertices) and current position (currVertices).
         */
-        public void InitialzePlanes()
+        public void InitializePlanes()
         {
             List<Vertex> temp = new List<Vertex>();
             List<Vertex> temp2 = new List<Vertex>();
@@ -368,7 +368,7 @@ namespace MyGeometry
         endPoints[0].Coord = (planes[0].vertices[0].Coord - normal * (newThickness - thickness) / 2.0 + planes[0].vertices[1].Coord + normal * (newThickness - thickness) / 2.0) / 2.0;\n
         endPoints[1].Coord = (planes[0].vertices[2].Coord + normal * (newThickness - thickness) / 2.0 + planes[0].vertices[3].Coord - normal * (newThickness - thickness) / 2.0) / 2.0;
 
-        We update our vector by SetBaseVertices methods according to leftThickness and rightThickness, update the upper planes by using the height value, and then call the InitialzePlanes method again to update the new planes.
+        We update our vector by SetBaseVertices methods according to leftThickness and rightThickness, update the upper planes by using the height value, and then call the InitializePlanes method again to update the new planes.
         */
         public void UpdateThickness(double newThickness, double leftThick, double rightThick, Matrix4d mat)
         {

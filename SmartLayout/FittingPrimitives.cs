@@ -471,8 +471,8 @@ namespace SmartLayout
             int faceIndex = faceIndexes[0];
             int nodeIndex = -1;
             int listIndex = -1;
-            int currnetSegNum = segmentation.Length;
-            for (int i = 0; i < currnetSegNum; i++)
+            int currentSegNum = segmentation.Length;
+            for (int i = 0; i < currentSegNum; i++)
             {
                 List<int> list = segmentation[i].ToList<int>();
                 if (list.Contains(faceIndex))
@@ -491,15 +491,15 @@ namespace SmartLayout
             int index1 = treeNodes[nodeIndex].child1.index;
             int index2 = treeNodes[nodeIndex].child2.index;
             mapSegmentNode[listIndex] = index1;
-            mapSegmentNode.Add(currnetSegNum, index2);
+            mapSegmentNode.Add(currentSegNum, index2);
 
-            int[][] seg = new int[currnetSegNum + 1][];
-            for (int i = 0; i < currnetSegNum; i++)
+            int[][] seg = new int[currentSegNum + 1][];
+            for (int i = 0; i < currentSegNum; i++)
             {
                 if (i != listIndex) seg[i] = segmentation[i];
                 else seg[i] = segs[0];
             }
-            seg[currnetSegNum] = segs[1];
+            seg[currentSegNum] = segs[1];
 
             segmentation = seg;
         }
@@ -513,10 +513,10 @@ namespace SmartLayout
             if (faceIndexes.Count < 2) return;
             int faceIndex0 = faceIndexes[0];
             int faceIndex1 = faceIndexes[faceIndexes.Count - 1];
-            int currnetSegNum = segmentation.Length;
+            int currentSegNum = segmentation.Length;
             int listIndex1 = -1;
             int listIndex2 = -1;
-            for (int i = 0; i < currnetSegNum; i++)
+            for (int i = 0; i < currentSegNum; i++)
             {
                 List<int> list = segmentation[i].ToList<int>();
                 // Because of the else, a segment containing faceIndex0 is never tested for
@@ -549,7 +549,7 @@ namespace SmartLayout
                 seg[i + seg1.Length] = seg2[i];
             }
 
-            int[][] newSeg = new int[currnetSegNum - 1][];
+            int[][] newSeg = new int[currentSegNum - 1][];
             if (listIndex1 > listIndex2)
             {
                 int t = listIndex1;
@@ -565,20 +565,20 @@ namespace SmartLayout
                 }
             }
              
-            for (int i = listIndex2 + 1; i < currnetSegNum - 1; i++)
+            for (int i = listIndex2 + 1; i < currentSegNum - 1; i++)
             {
                 newSeg[i] = segmentation[i];
             }
             // If the higher slot was already the last one, dropping it is enough. Otherwise the
             // last segment fills the gap, and the mapping below does the same.
-            if (listIndex2 < currnetSegNum - 1)
+            if (listIndex2 < currentSegNum - 1)
             {
-                newSeg[listIndex2] = segmentation[currnetSegNum - 1];
+                newSeg[listIndex2] = segmentation[currentSegNum - 1];
             }
             // Only the moved slot is remapped. The merged slot at listIndex1 still maps to its
             // previous tree node.
-            mapSegmentNode[listIndex2] = mapSegmentNode[currnetSegNum - 1];
-            mapSegmentNode.Remove(currnetSegNum - 1);
+            mapSegmentNode[listIndex2] = mapSegmentNode[currentSegNum - 1];
+            mapSegmentNode.Remove(currentSegNum - 1);
 
 
             segmentation = newSeg;
@@ -593,9 +593,9 @@ namespace SmartLayout
         {
             if (faceIndexes.Count < 2) return;
            
-            int currnetSegNum = segmentation.Length;
+            int currentSegNum = segmentation.Length;
             Set<int> segIdx = new Set<int>();
-            bool[] seg_mark = new bool[currnetSegNum];
+            bool[] seg_mark = new bool[currentSegNum];
             foreach (int faceIndex in faceIndexes)
             {
                 for (int i = 0; i < segmentation.Length; i++)
@@ -622,7 +622,7 @@ namespace SmartLayout
             List<int[]> newsegment = new List<int[]>();
             Dictionary<int, int> newMap = new Dictionary<int, int>();
             int firstNode = -1;
-            for (int i = 0; i < currnetSegNum; ++i)
+            for (int i = 0; i < currentSegNum; ++i)
             {
                 if (!seg_mark[i])
                 {

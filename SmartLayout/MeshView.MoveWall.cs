@@ -212,7 +212,7 @@ namespace SmartLayout
                     currLimits[3] = Math.Min(blimits[mf, 3], currLimits[3]);
                 }
 
-                GetNeigborsOnAFloor(mf);
+                GetNeighborsOnAFloor(mf);
 
                 lastMove = new Vector3d(0, 0, 0);
 

@@ -440,7 +440,7 @@ namespace SmartLayout
                             BuildWalls();
                             this.Refresh();
                             FindRoomVertices(i);
-                            GetNeigborsOnAFloor(i);
+                            GetNeighborsOnAFloor(i);
                             GlobalOptim(i, true);
                             this.Refresh();
                             Thread.Sleep(800);
@@ -551,7 +551,7 @@ namespace SmartLayout
             
             FindRoomVertices(floor);
 
-            GetNeigborsOnAFloor(floor);
+            GetNeighborsOnAFloor(floor);
             Thread.Sleep(100);
             // The switch request is cleared so the same pair is not swapped again.
             toswitch = new int[2, 2] { { -1, -1 }, { -1, -1 } };
@@ -561,7 +561,7 @@ namespace SmartLayout
         }
 
         //find the neighbors on four direction including bound and meaningless neighbor
-        public void GetNeigborsOnAFloor(int floor)
+        public void GetNeighborsOnAFloor(int floor)
         {
             neigbs = new List<int>[recRooms[floor].Count * 4];
 

@@ -35,7 +35,7 @@ namespace SmartLayout
 			int wWW = 0;
 			int opp1 = -1;
 			int opp2 = -1;
-            bool flaggg = false;
+            bool isCut = false;
 
             indwalls = new List<int>();
             // Only walls labelled 1 get panels; any other wall returns 0 and nothing on it
@@ -48,8 +48,8 @@ namespace SmartLayout
             int offset = walls[floor][index].cuboid.vertices.Count / 2;
             Matrix4d t1 = (currTransformation == null) ? Matrix4d.IdentityMatrix() : this.currTransformation;
             W1 = (walls[floor][index].cuboid.vertices[0].Coord - walls[floor][index].cuboid.vertices[offset-1].Coord).Length();
-            Vector3d vvv = walls[floor][index].cuboid.vertices[offset - 1].Coord - walls[floor][index].cuboid.vertices[0].Coord;
-            vvv = vvv.Normalize();
+            Vector3d frontDir = walls[floor][index].cuboid.vertices[offset - 1].Coord - walls[floor][index].cuboid.vertices[0].Coord;
+            frontDir = frontDir.Normalize();
 			// This finds the back face: an edge among the first half of the vertices that is
 			// parallel to the front edge. A cross-product length under 0.001 counts as parallel in
 			// either direction, and the last match wins.
@@ -58,7 +58,7 @@ namespace SmartLayout
 				j = (i + 1) % walls[floor][index].cuboid.vertices.Count;
                 Vector3d bb = walls[floor][index].cuboid.vertices[j].Coord - walls[floor][index].cuboid.vertices[i].Coord;
 				bb = bb.Normalize();
-				if (vvv.Cross(bb).Length() < 0.001)
+				if (frontDir.Cross(bb).Length() < 0.001)
 				{
 					opp1 = i;
 					opp2 = j;
@@ -310,7 +310,7 @@ namespace SmartLayout
 						pl.Add(new Vertex(x_y, y_y + slab_arr[j] * dir, 0));
 						y_y += slab_arr[j] * dir;
 						walls[floor][index].castType.Add(0);
-                        flaggg = false;
+                        isCut = false;
 						// Only the last panel before a door can be cut. It is shortened by diff,
 						// counted in ncuts, and given castType blocks.Length+1, which marks a cut
 						// panel.
@@ -321,7 +321,7 @@ namespace SmartLayout
 							pl[3].Coord.y = y_y;
 
 							ncuts++;
-                            flaggg = true;
+                            isCut = true;
                             walls[floor][index].castType[walls[floor][index].castType.Count-1] = blocks.Length+1;
                         }
 						walls[floor][index].casts.Add(new Plane(pl, pl));
@@ -333,7 +333,7 @@ namespace SmartLayout
 							if (Math.Abs(slab_arr[j] - blocks[el]) < thresh)
 							{
 								walls[floor][index].slabType[el]++;
-								if(flaggg == false) walls[floor][index].castType[walls[floor][index].castType.Count-1] = el;
+								if(isCut == false) walls[floor][index].castType[walls[floor][index].castType.Count-1] = el;
 								break;
 							}
 						}
@@ -415,7 +415,7 @@ namespace SmartLayout
 						pl.Add(new Vertex(x_y + slab_arr[j] * dir, y_y, 0));
 						x_y += slab_arr[j] * dir;
 						walls[floor][index].castType.Add(0);
-                        flaggg = false;
+                        isCut = false;
 
                         if (l2_ > thresh && j == (cnt2 - 1))
 						{
@@ -424,7 +424,7 @@ namespace SmartLayout
 							pl[3].Coord.x = x_y;
 
 							ncuts++;
-                            flaggg = true;
+                            isCut = true;
                             walls[floor][index].castType[walls[floor][index].castType.Count - 1] = blocks.Length + 1;
                         }
 						walls[floor][index].casts.Add(new Plane(pl, pl));
@@ -433,7 +433,7 @@ namespace SmartLayout
 							if (Math.Abs(slab_arr[j] - blocks[el]) < thresh)
 							{
 								walls[floor][index].slabType[el]++;
-                                if (!flaggg) walls[floor][index].castType[walls[floor][index].castType.Count - 1] = el;
+                                if (!isCut) walls[floor][index].castType[walls[floor][index].castType.Count - 1] = el;
                                 break;
 							}
 						}
@@ -543,7 +543,7 @@ namespace SmartLayout
 					pl.Add(new Vertex(x_y, y_y + array[i] * dir, walls[floor][index].cuboid.height));
 					pl.Add(new Vertex(x_y, y_y + array[i] * dir, 0));
 					walls[floor][index].castType.Add(0);
-                    flaggg = false;
+                    isCut = false;
                     // The final panel on the front face is trimmed back by diff when it overruns
                     // the span by more than thresh.
                     if (l2_ > thresh && i == array.Count() -1)
@@ -552,7 +552,7 @@ namespace SmartLayout
 						pl[3].Coord.y -= diff * dir;
 						ncuts++;
                         walls[floor][index].castType[walls[floor][index].castType.Count - 1] = blocks.Length + 1;
-                        flaggg = true;
+                        isCut = true;
                     }
 					walls[floor][index].casts.Add(new Plane(pl, pl));
 					for (int el = 0; el < blocks.Length; el++)
@@ -560,7 +560,7 @@ namespace SmartLayout
 						if (Math.Abs(array[i] - blocks[el]) < thresh)
 						{
 							walls[floor][index].slabType[el]++;
-                            if(!flaggg) walls[floor][index].castType[walls[floor][index].castType.Count - 1] = el;
+                            if(!isCut) walls[floor][index].castType[walls[floor][index].castType.Count - 1] = el;
                             break;
                         }
 					}
@@ -579,14 +579,14 @@ namespace SmartLayout
 					pl.Add(new Vertex(x_y + array[i] * dir, y_y, slabHeight));
 					pl.Add(new Vertex(x_y + array[i] * dir, y_y, 0));
 					walls[floor][index].castType.Add(0);
-                    flaggg = false;
+                    isCut = false;
                     if (l2_ > thresh && i == array.Count() - 1)
 					{
 						pl[2].Coord.x -= diff * dir;
 						pl[3].Coord.x -= diff * dir;
 						ncuts++;
                         walls[floor][index].castType[walls[floor][index].castType.Count - 1] = blocks.Length + 1;
-                        flaggg = true;
+                        isCut = true;
                     }
 					walls[floor][index].casts.Add(new Plane(pl, pl));
 					for (int el = 0; el < 3; el++)
@@ -594,7 +594,7 @@ namespace SmartLayout
 						if (Math.Abs(array[i] - blocks[el]) < thresh)
 						{
 							walls[floor][index].slabType[el]++;
-                            if(!flaggg) walls[floor][index].castType[walls[floor][index].castType.Count - 1] = el;
+                            if(!isCut) walls[floor][index].castType[walls[floor][index].castType.Count - 1] = el;
                             break;
                         }
 					}
@@ -664,14 +664,14 @@ namespace SmartLayout
 						pl.Add(new Vertex(x_y2, y_y2 + array[i] * dir, walls[floor][index].cuboid.height));
 						pl.Add(new Vertex(x_y2, y_y2 + array[i] * dir, 0));
 						walls[floor][index].castType.Add(0);
-                        flaggg = false;
+                        isCut = false;
 
                         if (l2_ > thresh && i == array.Count() - 1)
 						{
 							pl[2].Coord.y -= diff * dir;
 							pl[3].Coord.y -= diff * dir;
 							ncuts++;
-                            flaggg = true;
+                            isCut = true;
                             walls[floor][index].castType[walls[floor][index].castType.Count - 1] = blocks.Length + 1;
                         }
 						walls[floor][index].casts.Add(new Plane(pl, pl));
@@ -680,7 +680,7 @@ namespace SmartLayout
 							if (Math.Abs(array[i] - blocks[el]) < thresh)
 							{
 								walls[floor][index].slabType[el]++;
-                                if(!flaggg) walls[floor][index].castType[walls[floor][index].castType.Count - 1] = el;
+                                if(!isCut) walls[floor][index].castType[walls[floor][index].castType.Count - 1] = el;
                                 break;
                             }
 						}
@@ -697,14 +697,14 @@ namespace SmartLayout
 						pl.Add(new Vertex(x_y2 + array[i] * dir, y_y2, walls[floor][index].cuboid.height));
 						pl.Add(new Vertex(x_y2 + array[i] * dir, y_y2, 0));
 						walls[floor][index].castType.Add(0);
-                        flaggg = false;
+                        isCut = false;
 
 						if (l2_ > thresh && i == array.Count() - 1)
 						{
 							pl[2].Coord.x -= diff * dir;
 							pl[3].Coord.x -= diff * dir;
 							ncuts++;
-                            flaggg = true;
+                            isCut = true;
                             walls[floor][index].castType[walls[floor][index].castType.Count - 1] = blocks.Length + 1;
                         }
 						walls[floor][index].casts.Add(new Plane(pl, pl));
@@ -713,7 +713,7 @@ namespace SmartLayout
 							if (Math.Abs(array[i] - blocks[el]) < thresh)
 							{
 								walls[floor][index].slabType[el]++;
-                                if(!flaggg) walls[floor][index].castType[walls[floor][index].castType.Count - 1] = el;
+                                if(!isCut) walls[floor][index].castType[walls[floor][index].castType.Count - 1] = el;
                                 break;
                             }
 						}

@@ -233,8 +233,8 @@ namespace SmartLayout
 			p1 = walls[floor][i].endPoints[1];
 
 
-			int[] l0 = SearchNeighors(floor, p0, walls[floor][i].type, walls[floor][i].normal, p1);
-			int[] r0 = SearchNeighors(floor, p1, walls[floor][i].type, walls[floor][i].normal, p0);
+			int[] l0 = SearchNeighbors(floor, p0, walls[floor][i].type, walls[floor][i].normal, p1);
+			int[] r0 = SearchNeighbors(floor, p1, walls[floor][i].type, walls[floor][i].normal, p0);
 			List<Vertex> ps = RenewWall(floor, walls[floor][i].type, l0, p0, r0, p1, thick, i);
             
             // Marks both ends filled. Walls built later that touch this one write straight into
@@ -257,7 +257,7 @@ namespace SmartLayout
         /// other wall touching v whose far end fails Point_In_Line against v and v0. A later match
         /// overwrites an earlier one in the same slot.
         /// </summary>
-        public int[] SearchNeighors(int floor, Vertex v, int type, Vector3d normal, Vertex v0)
+        public int[] SearchNeighbors(int floor, Vertex v, int type, Vector3d normal, Vertex v0)
         {
             int[] ns = new int[3 * 3];
 
@@ -440,7 +440,7 @@ namespace SmartLayout
         /// <summary>
         /// Builds wall nw's footprint corners as one loop. End-0 corners come first, -normal side
         /// before +normal side, then end-1 corners, +normal side before -normal side. ind0 and ind1
-        /// are the nine-slot results of SearchNeighors at p0 and p1, and dist is half the wall
+        /// are the nine-slot results of SearchNeighbors at p0 and p1, and dist is half the wall
         /// thickness. Besides returning ps, it writes shared corners into neighbouring cuboids and
         /// sets newed so those neighbours reuse them.
         /// </summary>

@@ -708,7 +708,7 @@ namespace SmartLayout
             Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_NORMALIZE);
             float f = 1.0f;
             float ff = 0.1f;
-            int fff = 128;
+            int shininess = 128;
             float[] white = new float[] { f, f, f, 1.0f };
             float[] black = new float[] { ff, ff, ff, 1.0f };
             float[] lpos = new float[] { 5.0f, 5.0f, 5.0f, 1.0f };
@@ -735,7 +735,7 @@ namespace SmartLayout
             Tao.OpenGl.Gl.glMaterialfv(Tao.OpenGl.Gl.GL_FRONT, Tao.OpenGl.Gl.GL_DIFFUSE, spec);
             Tao.OpenGl.Gl.glMaterialfv(Tao.OpenGl.Gl.GL_FRONT, Tao.OpenGl.Gl.GL_AMBIENT, amb);
             // 128 is the top of OpenGL's shininess range.
-            Tao.OpenGl.Gl.glMaterialf(Tao.OpenGl.Gl.GL_FRONT, Tao.OpenGl.Gl.GL_SHININESS, fff);
+            Tao.OpenGl.Gl.glMaterialf(Tao.OpenGl.Gl.GL_FRONT, Tao.OpenGl.Gl.GL_SHININESS, shininess);
 
             
 

@@ -28,7 +28,7 @@ namespace SmartLayout.Tests
         [Fact]
         public void GlobalOptimLoosensConstraintsThatCannotBeMetUntilTheSolverConverges()
         {
-            view.GetNeigborsOnAFloor(0);
+            view.GetNeighborsOnAFloor(0);
             List<int>[] neigbs = (List<int>[])Ui.Field(view, "neigbs");
             // rooms 0 and 1 each on the left of the other: with sides of at least 0.05 this holds
             // only once the tolerance has grown past 0.05

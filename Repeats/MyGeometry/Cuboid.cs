@@ -110,7 +110,7 @@ namespace MyGeometry
                 Vector3d currpos = (mat * (new Vector4d(this.vertices[i].Coord, 1))).ToVector3d();
                 currVertices.Add(new Vertex(currpos));
             }
-            InitialzePlanes();
+            InitializePlanes();
         }
         /// <summary>
         /// Rebuilds both vertex lists and all planes from the stored base outline; the old Vertex
@@ -129,7 +129,7 @@ namespace MyGeometry
             {
                 currVertices.Add(new Vertex(vertices[i]));
             }
-            InitialzePlanes();
+            InitializePlanes();
         }
 
 
@@ -184,7 +184,7 @@ namespace MyGeometry
                 currVertices.Add(new Vertex(currpos));
                 
             }
-            InitialzePlanes();
+            InitializePlanes();
             
         }
         /// <summary>
@@ -302,7 +302,7 @@ namespace MyGeometry
         /// Plane 0 is the base and plane 1 is the top; the rest are side quads, with i and (i + 1)
         /// % half wrapping the last side to the first.
         /// </summary>
-        public void InitialzePlanes()
+        public void InitializePlanes()
         {
             List<Vertex> tmpVertices = new List<Vertex>();
             List<Vertex> currtmpVertices = new List<Vertex>();

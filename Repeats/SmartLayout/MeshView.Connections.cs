@@ -544,8 +544,8 @@ namespace SmartLayout
 
             // Neighbours are searched at each end, with the opposite end passed in so the wall
             // itself can be recognised.
-            int[] conns1 = SearchNeighors(floor, v1, walls[floor][i].type, walls[floor][i].normal, v2);
-            int[] conns2 = SearchNeighors(floor, v2, walls[floor][i].type, walls[floor][i].normal, v1);
+            int[] conns1 = SearchNeighbors(floor, v1, walls[floor][i].type, walls[floor][i].normal, v2);
+            int[] conns2 = SearchNeighbors(floor, v2, walls[floor][i].type, walls[floor][i].normal, v1);
 
             // The endpoint coordinates are reshaped from the neighbours found, and the cuboid is
             // built from them.
@@ -565,7 +565,7 @@ namespace SmartLayout
         /// 2, 5 and 8 do the same for a non-parallel wall meeting at v. Later matches overwrite
         /// earlier ones.
         /// </summary>
-        public int[] SearchNeighors(int floor, Vertex v, int type, Vector3d normal, Vertex v0)
+        public int[] SearchNeighbors(int floor, Vertex v, int type, Vector3d normal, Vertex v0)
         {
             int[] relation = new int[9];
 

@@ -109,7 +109,7 @@ namespace SmartLayout
                     }
 
                 }
-                GetNeigborsOnAFloor(floor);
+                GetNeighborsOnAFloor(floor);
                 limit = false;
 
                 lastMove = new Vector3d(0, 0, 0);

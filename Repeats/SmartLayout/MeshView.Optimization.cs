@@ -477,7 +477,7 @@ namespace SmartLayout
                         BuildWalls();
                         this.Refresh();
                         FindRoomVertices(i);
-                        GetNeigborsOnAFloor(i);
+                        GetNeighborsOnAFloor(i);
                         GlobalOptim(i, true);
                         this.Refresh();
                         Thread.Sleep(800);
@@ -661,7 +661,7 @@ namespace SmartLayout
             UpdateVertex(floor, first);
             UpdateVertex(floor, second);
             FindRoomVertices(floor);
-            GetNeigborsOnAFloor(floor);
+            GetNeighborsOnAFloor(floor);
             Thread.Sleep(100);
 
             // -1 marks that no pair of rooms is waiting to be switched.
@@ -671,7 +671,7 @@ namespace SmartLayout
                 Optimization(floor);
         }
 
-        public void GetNeigborsOnAFloor(int floor)
+        public void GetNeighborsOnAFloor(int floor)
         {
             // Four slots per room: neigbs[i * 4 + d] holds room i's neighbours in direction d.
             // Room 2, direction 3 is slot 11.

@@ -425,7 +425,7 @@ namespace SmartLayout
                             BuildWalls();
                             this.Refresh();
                             UpdateArea(i);
-                            GetNeigborsOnAFloor(i);
+                            GetNeighborsOnAFloor(i);
                             GlobalOptim(i,true);
                             this.Refresh();
                             FindGapOnBound(i);
@@ -473,7 +473,7 @@ namespace SmartLayout
         /// neigbs is a flat array holding four lists per room: neigbs[i*4+d] is the list of room
         /// i's neighbours in direction d. GlobalOptim reads this layout.
         /// </summary>
-        public void GetNeigborsOnAFloor(int floor)
+        public void GetNeighborsOnAFloor(int floor)
         {
             neigbs = new List<int>[recRooms[floor].Count * 4];
 
@@ -723,7 +723,7 @@ namespace SmartLayout
         /// <summary>
         /// This fits all room rectangles on a floor at once using ALGLIB's bound and linear
         /// constrained optimizer, with GlobalFunction as the objective. Before calling it, neigbs
-        /// must have been filled for this floor by GetNeigborsOnAFloor.
+        /// must have been filled for this floor by GetNeighborsOnAFloor.
         /// </summary>
         public void GlobalOptim(int floor, Boolean tag)
         {
