@@ -119,7 +119,7 @@ namespace SmartLayout
         /// </summary>
         public void DeleteOpenWalls()
         {
-            List<Cuboid> originalCuboids = new List<Cuboid>();
+            List<Cuboid> originalCuboids;
             jointVertices = new List<Pair<Vector3d, int>>();
             for (int i= 0; i < numFloor; i++)
             {
