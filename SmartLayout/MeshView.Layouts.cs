@@ -94,8 +94,9 @@ namespace SmartLayout
                     start.x = origin.x;
                     start.y += size;
                 }
-                // This moves the origin to the next floor's diagram. start is set to the same
-                // Vector2d, so the next floor's x += and y += calls change origin too.
+                // This moves the origin to the next floor's diagram. start is set to a copy of it
+                // (Vector2d is a struct), so the next floor's x += and y += calls leave origin as
+                // it is.
                 origin.x += 1.2;
                 start = origin;
             }
@@ -244,7 +245,7 @@ namespace SmartLayout
                         bounds[i][2] = new Vector2d(bounds[i][2].x,bounds[i][1].y);
                         break;
                     case 2:
-                        bounds[i][2] = new Vector2d(recRooms[0][ReStair].vertex[0].x + space , bounds[i][0].y);
+                        bounds[i][2] = new Vector2d(recRooms[0][ReStair].vertex[0].x + space , bounds[i][2].y);
                         bounds[i][3] = new Vector2d(bounds[i][2].x, bounds[i][3].y);
                         break;
                     case 3:
@@ -845,7 +846,7 @@ namespace SmartLayout
         /// <summary>
         /// For each room pair, close corner coordinates are pulled together when the other
         /// coordinate matches within thresh. thresh has no effect if room i is the stair. A stair
-        /// room j is never moved: the other room moves to it instead.
+        /// room, i or j, is never moved: the other room moves to it instead.
         /// </summary>
         public void SnapRoomWall(int floor, double thr)// thr-snap threshold ; 1 - horizontal ; 2 - vertical
         {                                    // snap room wall
@@ -862,7 +863,7 @@ namespace SmartLayout
                             {
                                 if (dist < thr)  // lift horizontal wall
                                 {
-                                    if (String.Compare(recRooms[floor][j].name, "Stair") != 0)
+                                    if (String.Compare(recRooms[floor][i].name, "Stair") != 0)
                                     {
                                         // dist is signed here, so room i's wall moves onto room
                                         // j's corner rather than away from it.
@@ -884,7 +885,7 @@ namespace SmartLayout
                             {
                                 if (dist < thr)  // lift vertical wall
                                 {
-                                    if (String.Compare(recRooms[floor][j].name, "Stair") != 0)
+                                    if (String.Compare(recRooms[floor][i].name, "Stair") != 0)
                                     {
                                         dist = recRooms[floor][j].vertex[l].x - recRooms[floor][i].vertex[k].x;
                                         LiftRoomWall(floor, i, 2, dist);

@@ -599,8 +599,7 @@ namespace SmartLayout
 
         /// <summary>
         /// Two rooms count as connected when a corner of one lies inside the other, or when enough
-        /// corners of one fall on the edges of the other. The first edge test needs more than 2
-        /// hits, the second 2 or more.
+        /// corners of one fall on the edges of the other. Each edge test needs 2 or more hits.
         /// </summary>
         public bool Connected(int floor, int ind1, int ind2)
         {
@@ -635,7 +634,7 @@ namespace SmartLayout
                         num++;
                     // The break leaves only the inner loop; the outer loop keeps going, and the
                     // return after it catches the result.
-                    if (num > 2)
+                    if (num >= 2)
                     {
                         connected = true;
                         break;

@@ -13,15 +13,15 @@ namespace SmartLayout
         /// <summary>
         /// Moves endpoint p of wall ind on the active floor to newv along one axis. Only walls
         /// running along x or y are handled; any other direction returns with nothing changed.
-        /// update is direction scaled by the change: direction (1,0,0), old x 2 and newv 5 give
-        /// (3,0,0).
+        /// update is the axis scaled by the change: direction (1,0,0) or (-1,0,0), old x 2 and
+        /// newv 5 give (3,0,0).
         /// </summary>
         public void UpdateRelatedWall(int ind, int p, Vector3d direction, double newv)
         {
             var transformation = (currTransformation == null) ?
                 Matrix4d.IdentityMatrix() : currTransformation;
             int d = -1;
-            Vector3d update = new Vector3d(direction);
+            Vector3d update = new Vector3d(Math.Abs(direction.x), Math.Abs(direction.y), 0);
             if (Math.Abs(direction.y) < thresh)
                 d = 0;
             else if (Math.Abs(direction.x) < thresh)
@@ -42,10 +42,14 @@ namespace SmartLayout
                 walls[activeFloor][ind].endPoints[p].Coord.y = newv;
             }
 
-            // All footprint vertices shift by update. Upper vertices, transformed vertices and the
-            // plane are then refreshed from the moved footprint.
+            // The footprint vertices nearer end p than the other end shift by update; those at
+            // the other end stay with it. Upper vertices, transformed vertices and the plane are
+            // then refreshed from the moved footprint.
+            Vector3d far = walls[activeFloor][ind].endPoints[1 - p].Coord;
+            Vector3d span = walls[activeFloor][ind].endPoints[p].Coord - update - far;
             for(int i=0;i<walls[activeFloor][ind].cuboid.planeVertices.Count; i++)
-                walls[activeFloor][ind].cuboid.planeVertices[i].Coord += update;
+                if ((walls[activeFloor][ind].cuboid.planeVertices[i].Coord - far).Dot(span) > span.Dot(span) / 2)
+                    walls[activeFloor][ind].cuboid.planeVertices[i].Coord += update;
             walls[activeFloor][ind].cuboid.UpdateUpperVertices();
             walls[activeFloor][ind].cuboid.UpdateCurrVertices(transformation);
             walls[activeFloor][ind].cuboid.UpdatePlane();
