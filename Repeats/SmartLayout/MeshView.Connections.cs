@@ -397,7 +397,7 @@ namespace SmartLayout
             Matrix4d currTransformation1 = (currTransformation == null) ? Matrix4d.IdentityMatrix() : currTransformation;
 
             int flag = -1;
-            Vector3d newCoord = new Vector3d(direction);
+            Vector3d newCoord = new Vector3d(Math.Abs(direction.x), Math.Abs(direction.y), 0);
             // flag 0 means the direction runs along x, so the x coordinate moves. flag 1 means it
             // runs along y, so the y coordinate moves.
             if (Math.Abs(direction.y) < thresh)
@@ -434,8 +434,8 @@ namespace SmartLayout
 
             if (flag == 0)
             {
-                // The shift is the direction scaled by the move. Moving x from 2.0 to 2.5 along
-                // (1,0,0) shifts by (0.5,0,0).
+                // The shift is the axis scaled by the move. Moving x from 2.0 to 2.5 along
+                // (1,0,0) or (-1,0,0) shifts by (0.5,0,0).
                 newCoord *= (newv - walls[activeFloor][ind].endPoints[p].Coord.x);
                 walls[activeFloor][ind].endPoints[p].Coord.x = newv;
             }
@@ -445,10 +445,15 @@ namespace SmartLayout
                 walls[activeFloor][ind].endPoints[p].Coord.y = newv;
             }
 
+            // Only the footprint vertices nearer end p than the other end shift; those at the
+            // other end stay with it.
+            Vector3d far = walls[activeFloor][ind].endPoints[1 - p].Coord;
+            Vector3d span = walls[activeFloor][ind].endPoints[p].Coord - newCoord - far;
             int pInd;
             for (pInd = 0; pInd < walls[activeFloor][ind].cuboid.planeVertices.Count; pInd++)
             {
-                walls[activeFloor][ind].cuboid.planeVertices[pInd].Coord += newCoord;                
+                if ((walls[activeFloor][ind].cuboid.planeVertices[pInd].Coord - far).Dot(span) > span.Dot(span) / 2)
+                    walls[activeFloor][ind].cuboid.planeVertices[pInd].Coord += newCoord;
             }
             // The upper vertices come from the moved plane vertices, then the transformed vertices
             // and the plane are refreshed in that order.

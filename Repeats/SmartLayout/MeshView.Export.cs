@@ -7,6 +7,7 @@ using Emgu.CV;
 using Emgu.CV.Structure;
 using Emgu.CV.CvEnum;
 using System.IO;
+using System.Globalization;
 using Emgu.CV.Util;
 
 namespace SmartLayout
@@ -744,9 +745,9 @@ namespace SmartLayout
                 {
                     verts[i] *= 100;
                     mawriter.Write("v ");
-                    mawriter.Write(verts[i].x.ToString() + " ");
-                    mawriter.Write(verts[i].y.ToString() + " ");
-                    mawriter.Write(verts[i].z.ToString() + " ");
+                    mawriter.Write(verts[i].x.ToString(CultureInfo.InvariantCulture) + " ");
+                    mawriter.Write(verts[i].y.ToString(CultureInfo.InvariantCulture) + " ");
+                    mawriter.Write(verts[i].z.ToString(CultureInfo.InvariantCulture) + " ");
                     mawriter.WriteLine();
                 }
                 for (int i = 0; i < fs.Count; ++i)
@@ -799,23 +800,23 @@ namespace SmartLayout
                         quads.Add(quad);
                     }
                 }
-                for (int j = 0; j < vertet.Count; ++j)
-                {
-                    // Scales by 100 in place when writing, the same as the wall export.
-                    vertet[j] *= 100;
-                    mawriter.Write("v ");
-                    mawriter.Write(vertet[j].x.ToString() + " ");
-                    mawriter.Write(vertet[j].y.ToString() + " ");
-                    mawriter.Write(vertet[j].z.ToString() + " ");
-                    mawriter.WriteLine();
-                }
-                for (int j = 0; j < quads.Count; ++j)
-                {
-                    mawriter.Write("f ");
-                    for (int p = 0; p < quads[j].Count; ++p)
-                        mawriter.Write(quads[j][p].ToString() + " ");
-                    mawriter.WriteLine();
-                }
+            }
+            for (int j = 0; j < vertet.Count; ++j)
+            {
+                // Scales by 100 in place when writing, the same as the wall export.
+                vertet[j] *= 100;
+                mawriter.Write("v ");
+                mawriter.Write(vertet[j].x.ToString(CultureInfo.InvariantCulture) + " ");
+                mawriter.Write(vertet[j].y.ToString(CultureInfo.InvariantCulture) + " ");
+                mawriter.Write(vertet[j].z.ToString(CultureInfo.InvariantCulture) + " ");
+                mawriter.WriteLine();
+            }
+            for (int j = 0; j < quads.Count; ++j)
+            {
+                mawriter.Write("f ");
+                for (int p = 0; p < quads[j].Count; ++p)
+                    mawriter.Write(quads[j][p].ToString() + " ");
+                mawriter.WriteLine();
             }
 
             mawriter.Close();

@@ -611,11 +611,10 @@ namespace SmartLayout
                             break;
                         }
                     }
+                    // A gap in the chain ends this room's walk; its area is taken from the
+                    // corners found so far, and the other rooms are still summed.
                     if (!cant_find)
-                    {
-                        walls[activeF] = new List<Wall>();
-                        return;
-                    }
+                        break;
                 }
 
                 Area += PolygonArea(recRooms[activeF][i1].vertices);

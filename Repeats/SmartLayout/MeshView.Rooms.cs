@@ -559,14 +559,13 @@ namespace SmartLayout
                 return ret;
             // Otherwise, corners lying on the other room's edges are counted, with the closing
             // edge included through the modulo. c counts edge-and-corner pairs, so a corner on two
-            // edges counts twice. Edges of ind1 need more than two such pairs; edges of ind2 need
-            // at least two.
+            // edges counts twice. Edges of either room need at least two.
             for (i = 0; i < recRooms[floor][ind1].vertex.Count; i++)
                 for (j = 0; j < recRooms[floor][ind2].vertex.Count; j++)
                 {
                     if (Point_On_Line(recRooms[floor][ind1].vertex[i], recRooms[floor][ind1].vertex[(i + 1) % recRooms[floor][ind1].vertex.Count], recRooms[floor][ind2].vertex[j]))
                         c++;
-                    if (c > 2)
+                    if (c >= 2)
                     {
                         ret = true;
                         break;

@@ -232,7 +232,7 @@ namespace SmartLayout
 					minInd=-1;
 					for(k=j+1;k<recRooms[floor].Count;k++)
 					{
-						if(errorNub[k]<minNumError)
+						if(k!=stIndex&&errorNub[k]<minNumError)
 						{
 							minNumError=errorNub[k];
 							minInd=k;
@@ -382,12 +382,12 @@ namespace SmartLayout
 			for(i=2;i<inds.Count;i++)
 			{
 				int t=inds[i];
-				if(recRooms[floor][t].conns.Count>=krInd[1])
+				if(recRooms[floor][t].conns.Count>=recRooms[floor][krInd[1]].conns.Count)
 				{
 					krInd[0]=krInd[1];
 					krInd[1]=t;
 				}
-				else if(recRooms[floor][t].conns.Count>krInd[0])
+				else if(recRooms[floor][t].conns.Count>recRooms[floor][krInd[0]].conns.Count)
 				{
 					krInd[0]=t;
 				}
@@ -435,7 +435,7 @@ namespace SmartLayout
 						n++;
 					}
 					// n is not reset per edge, so corner hits add up over all edges of ind1.
-					if(n>2)
+					if(n>=2)
 					{
 						isconnected=true;
 						break;
@@ -516,9 +516,9 @@ namespace SmartLayout
 					
 					for(j=i-1;j>=0;j--)
 					{
-						if(min>(pin[j]-v1).Length())
+						if(min>(sp[j]-v1).Length())
 						{
-							sp.Insert(j,pin[i]);
+							sp.Insert(j+1,pin[i]);
 							break;
 						}
 					}
