@@ -114,7 +114,8 @@ namespace SmartLayout.Tests
             List<MyGeometry.Wall> walls = ((List<List<MyGeometry.Wall>>)Ui.Field(view, "walls"))[0];
             int j = walls.FindIndex(w => Math.Abs(w.direction.y) < 1e-6);
             MyGeometry.Wall wall = walls[j];
-            // a drag has begun, as it has when a drag moves the related walls
+            // a drag of an inner wall begins: MoveWall makes floor 0 active and sets up the lists
+            // that UpdateRelatedWall fills
             Ui.Click(form, "moveWall");
             MyGeometry.Wall inner = walls.First(w => Math.Abs(w.direction.x) < 1e-6 && !view.OnBoundary(0,
                 new MyGeometry.Vector2d(w.endPoints[0].Coord.x, w.endPoints[0].Coord.y), new MyGeometry.Vector2d(w.endPoints[1].Coord.x, w.endPoints[1].Coord.y)));
